@@ -1,0 +1,11 @@
+using System;
+
+namespace GarvaRel.Shared.ViewModel
+{
+    public class UserExistException : Exception
+    {
+        public UserExistException()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using GarvaRel.NL.File;
+using GarvaRel.NL.Property;
+using GarvaRel.NL.Storage;
+using GarvaRel.NL.User;
+
+namespace GarvaRel.Shared.ViewModel
+{
+    public class MediaRowViewModel
+    {
+
+        public MediaRowViewModel()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.Interface
+{
+    public interface IAppShortcut
+    {
+        void CreateAppShortcuts();
+        void RemoveAppShortcuts();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Interface
+{
+    public interface IApplicationConfig
+    {
+        string GetAppConfigValue(string key);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GarvaRel.Shared.Registration
+{
+    public class InvalidEmailException : Exception
+    {
+        public InvalidEmailException(string message) : base(message)
+        {
+        }
+    }
+}

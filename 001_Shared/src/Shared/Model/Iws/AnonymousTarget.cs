@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.Model.Iws
+{
+	public class AnonymousTarget
+	{
+		public AnonymousTarget()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Network
+{
+    internal class TaskResult
+    {
+        public int Type { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Registration
+{
+    public class RegistrationKey
+    {
+        public string EmailRegistrationKey { get; set; }
+    }    
+}

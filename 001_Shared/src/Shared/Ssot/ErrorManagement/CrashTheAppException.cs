@@ -1,0 +1,11 @@
+using System;
+
+namespace GarvaRel.Shared.ErrorManagement
+{
+    public class CrashTheAppException : Exception
+    {
+        public CrashTheAppException(string message) : base(message)
+        {
+        }
+    }
+}

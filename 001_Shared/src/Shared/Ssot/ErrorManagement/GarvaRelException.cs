@@ -1,0 +1,23 @@
+using System;
+
+namespace GarvaRel.Shared.ErrorManagement
+{
+    public class GarvaRelException : Exception
+    {
+        protected readonly Error error;
+
+        public Error Error {
+            get { return error;  }
+        }
+
+        public ErrorInfo ErrorInfo
+        {
+            get { return Errors.ByStatusCode(error); }
+        }
+
+        public GarvaRelException(Error error, Exception e=null) : base(error.ToString(), e)
+        {
+            this.error = error;
+        }
+    }
+}

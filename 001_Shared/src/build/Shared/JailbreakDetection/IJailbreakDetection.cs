@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.JailbreakDetection
+{
+    public interface IJailbreakDetection
+    {
+        bool IsDeviceJailbroken();
+    }
+}

@@ -1,0 +1,12 @@
+namespace GarvaRel.Shared.Model
+{
+    public enum AlertPriority
+    {
+        Low,
+        Informational,
+        Unknown,
+        Moderate,
+        Severe,
+        High
+    }
+}

@@ -1,0 +1,10 @@
+using GarvaRel.Shared.Location;
+
+namespace GarvaRel.Shared.Model
+{
+    public interface IEventWithLocation
+    {
+        bool HasLocation { get; }
+        LocationPod Location { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Model
+{
+    public interface IEventWithMedia
+    {
+        bool HasMedia { get; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace GarvaRel.Shared.Model.Iws
+{
+    public enum TargetMethod
+    {
+        OrganizationHierarchy,
+        Users,
+        DistributionLists,
+        Query,
+        Location,
+        DistributionListsHierarchy,
+        Attributes
+    }
+}

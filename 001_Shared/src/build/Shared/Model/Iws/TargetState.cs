@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.Model.Iws
+{
+    public enum TargetState
+    {
+        Blocked,
+        Targeted,
+        None
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.Model.Publish
+{
+    public enum BlockedStatus
+    {
+        YES,
+        NO
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarvaRel.Shared.Model
+{
+    public enum ScheduleState
+    {
+        None,
+        Start,
+        Delete,
+        Update
+    }
+}

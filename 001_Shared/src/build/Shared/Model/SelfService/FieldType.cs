@@ -1,0 +1,10 @@
+namespace Shared.Model.SelfService
+{
+    public enum FieldType
+    {
+        TEXT,
+        EMAIL,
+        PHONE,
+        SMS
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.SelfService
+{
+    public interface IValidator
+    {
+        ValidationResponse Validate(string value);
+    }
+}

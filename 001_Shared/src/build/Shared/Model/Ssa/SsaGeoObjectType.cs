@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.Model.Ssa
+{
+    public enum SsaGeoObjectType
+    {
+        Point,
+        Polyline,
+        Polygon
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarvaRel.Shared.Model.Ssa
+{
+    public enum SsaObjectType
+    {
+        Person,
+        Event,
+        Shape,    
+        AlertAttachment
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarvaRel.Shared.Model
+{
+    public enum UserEventStatus
+    {
+        InProgress,
+        Completed,
+        Failed,
+        Cancelled
+    };
+}

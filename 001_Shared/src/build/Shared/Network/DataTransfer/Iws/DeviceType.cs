@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.Network.DataTransfer.Iws
+{
+    public enum DeviceType
+    {
+        Unknown = 0,
+        Personal,
+        Mass
+    }
+}

@@ -1,0 +1,11 @@
+namespace GarvaRel.Shared.Registration
+{
+    public enum RegistrationResult
+    {
+        Finished,
+        Cancelled,
+        Error,
+        VerifiedButNotRegistered,
+        Unknown
+    }
+}

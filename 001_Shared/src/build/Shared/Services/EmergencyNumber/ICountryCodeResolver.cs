@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace GarvaRel.Shared.Services.EmergencyNumber
+{
+    public interface ICountryCodeResolver
+    {
+        string Type { get; }
+        Task<string> ResolveAsync();
+    }
+}

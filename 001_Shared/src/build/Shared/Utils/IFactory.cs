@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Utils
+{
+    interface IFactory
+    {
+        object Create();
+    }
+}

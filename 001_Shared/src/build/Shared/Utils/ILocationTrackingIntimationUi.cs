@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace GarvaRel.Shared.Utils
+{
+    public interface ILocationTrackingIntimationUi
+    {
+        Task ShowDialogAsync();
+    }
+}

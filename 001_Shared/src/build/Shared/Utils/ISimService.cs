@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Utils
+{
+    public interface ISimService
+    {
+        string GetCountryCode();
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.Utils
+{
+    public enum LocationUpdateType
+    {
+        TrackMe,
+        SilentPing,
+        None
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarvaRel.Shared.Utils
+{
+    public enum UserAuthenticationMethod{
+        USERNAME_PASSWORD,
+        SMARTCARD
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.ViewModel.CellsViewModel
+{
+    public enum MediaCellType
+    {
+        ReportType,
+        SsaType
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.ViewModel
+{
+    public enum DistributionListRowType
+    {
+        ListEntry,
+        Header
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.ViewModel
+{
+    enum FAQType
+    {
+        FAQ_QUESTION,
+        FAQ_ANSWER
+    }
+}

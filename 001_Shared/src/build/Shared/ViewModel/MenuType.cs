@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.ViewModel
+{
+    public enum MenuType
+    {
+        Organization,
+        Simple,
+        SectionHeader
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.ViewModel.PublishAlert
+{
+    public enum TargetDeviceRowType
+    {
+        ListEntry,
+        Header
+    }
+}

@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.ViewModel.PublishAlert
+{
+    public enum TargetType
+    {
+        Base,
+        Specified,
+        Detailed
+    }
+}

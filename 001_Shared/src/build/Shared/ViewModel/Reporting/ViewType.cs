@@ -1,0 +1,9 @@
+namespace GarvaRel.Shared.ViewModel.Reporting
+{
+    public enum ViewType
+    {
+        NONE,
+        CALL,
+        EMAIL
+    }
+}

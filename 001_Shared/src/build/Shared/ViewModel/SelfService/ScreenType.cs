@@ -1,0 +1,9 @@
+namespace Shared.ViewModel.SelfService
+{
+    public enum ScreenType
+    {
+        Add,
+        Edit,
+        Default
+    }
+}
