@@ -4,7 +4,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
-using GarvaRel.Shared.Model.PersonnelAccountability;
 using GarvaRel.Shared.Network.DataTransfer;
 using GarvaRel.Shared.Utils;
 using Newtonsoft.Json;

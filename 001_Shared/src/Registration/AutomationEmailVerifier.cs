@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Utils;
 using Shared.Interface;
+using GarvaRel.Shared.Interface;
 
 namespace GarvaRel.Shared.Registration
 {

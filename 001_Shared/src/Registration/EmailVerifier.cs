@@ -2,11 +2,11 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using GarvaRel.Shared.ErrorManagement;
-using GarvaRel.Shared.Extensions;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network;
 using GarvaRel.Shared.Utils;
 using DiContainer = GarvaRel.Shared.Utils.DiContainer;
+using GarvaRel.Shared.Interface;
 
 namespace GarvaRel.Shared.Registration
 {

@@ -1,13 +1,9 @@
-using GarvaRel.Common;
-using GarvaRel.Common.Resources;
-using GarvaRel.NL.IWSDataAccess.Authentication;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Res = Res;
 
 namespace GarvaRel.Shared.ViewModel
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using GarvaRel.Shared.Constants;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Interface;
 using GarvaRel.Shared.Media;
@@ -10,6 +9,7 @@ using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Utils;
 using Plugin.Connectivity;
 using Res;
+using MediaInfo = GarvaRel.Shared.Media.MediaInfo;
 
 namespace GarvaRel.Shared.ViewModel
 {

@@ -7,11 +7,10 @@ using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ErrorManagement;
 using System.Threading;
 using GarvaRel.Shared.Network.IWSAPI;
-using GarvaRel.Shared.Constants;
 using System.Timers;
 using GarvaRel.Shared.Services.AuthService;
 using GarvaRel.Shared.Interface.Reporting;
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Model.Iws;
 

@@ -1,4 +1,4 @@
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Media;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network;

@@ -5,7 +5,6 @@ using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Model.Iws;
 using GarvaRel.Shared.Network.IWSAPI;
-using GarvaRel.Shared.Network.IWSAPI.WebRequests;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.Interface.Publishing;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Location;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Services;

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using GarvaRel.Shared.ErrorManagement;
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Network;
 using GarvaRel.Shared.Services;
 using GarvaRel.Shared.Utils;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GarvaRel.Shared.Extensions;
 using GarvaRel.Shared.Model.Iws;
 
 namespace GarvaRel.Shared.Network.Iws

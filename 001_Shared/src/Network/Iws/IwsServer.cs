@@ -7,7 +7,6 @@ using GarvaRel.Shared.Interface;
 using GarvaRel.Shared.Network.DataTransfer.Iws;
 using GarvaRel.Shared.Utils;
 using System.Xml.Serialization;
-using GarvaRel.Shared.Extensions;
 
 namespace GarvaRel.Shared.Network.Iws
 {

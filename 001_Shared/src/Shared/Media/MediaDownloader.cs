@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using GarvaRel.Shared.Interface;
 using GarvaRel.Shared.Model.Ssa;
 using GarvaRel.Shared.Network;
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Model;
 
 namespace GarvaRel.Shared.Media

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarvaRel.Shared.Model.PersonnelAccountability;
 using GarvaRel.Shared.Utils;
 using Newtonsoft.Json;
 using SQLite;

@@ -24,7 +24,7 @@ namespace GarvaRel.Shared.Model
         [Ignore]
         public List<ReportMediaInfo> Media { get; set; }
 
-        public Report(EventCategory category, string message, LocationPod location)
+        public Report(EventCategory category, string message, LocationPod location = null)
         {
             CategoryId = category.RemoteId;
             CategoryType = category.Type;

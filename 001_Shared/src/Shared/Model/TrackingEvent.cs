@@ -1,7 +1,5 @@
 using System;
 using System.Net.NetworkInformation;
-using GarvaRel.Shared.Clients.Mobile;
-using GarvaRel.Shared.Clients.Mobile.Command;
 using GarvaRel.Shared.Location;
 using GarvaRel.Shared.Model.Ssa;
 using GarvaRel.Shared.Network;

@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
-using GarvaRel.Shared.Network.IWSApi;
 using GarvaRel.Shared.Utils;
 using System.Threading;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Location;
-using GarvaRel.Shared.Network.AlertModel;
 using GarvaRel.Shared.Network.DataTransfer;
 
 namespace GarvaRel.Shared.Network

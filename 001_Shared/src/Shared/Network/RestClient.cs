@@ -17,12 +17,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using GarvaRel.Shared.Location;
-using GarvaRel.Shared.Network.AlertModel;
 using System.Reflection;
 
 namespace GarvaRel.Shared.Network
 {
-    public class RestClient
+    public partial class RestClient : IRestClientFactory
     {
         private HttpClient client;
         private string baseUrl;

@@ -5,6 +5,7 @@ using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network;
 using GarvaRel.Shared.Utils;
 using Newtonsoft.Json;
+using GarvaRel.Shared.ErrorManagement;
 
 namespace GarvaRel.Shared.Registration
 {

@@ -61,7 +61,7 @@ namespace GarvaRel.Shared.Services
         public List<OrganizationRelatedEvent> All => new List<OrganizationRelatedEvent>(aggregatedEvents);
         public int UnreadAlertsCount => rawEvents.OfType<Alert>().Count(a => !a.IsRead);
 
-        private Func<TrackingEvent, bool> TrackingEventsFilter() => a => a.TrackingEventType == TrackingType.Test && a.Status == UserEventStatus.InProgress;
+        private Func<TrackingEvent, bool> TrackingEventsFilter() => a => a.TrackingEventType == TrackingEventType.Start && a.Status == UserEventStatus.InProgress;
 
         /// <summary>
         /// Marks a personnel accountability alert as read.

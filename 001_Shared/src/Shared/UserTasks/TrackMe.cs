@@ -5,10 +5,8 @@ using GarvaRel.Shared.Utils;
 using System.Threading;
 using Plugin.Geolocator.Abstractions;
 using GarvaRel.Shared.Network;
-using GarvaRel.Shared.Extentions;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Location;
-using GarvaRel.Shared.Extentions.StringExtentions;
 using GarvaRel.Source.Utils;
 using GarvaRel.Shared.Services;
 
@@ -87,11 +85,11 @@ namespace GarvaRel.Shared.UserTasks
                 var timeLeft = trackingEvent.GetTimeLeft();
                 Log("Start tracking", timeLeft);
                 var locationRequest = new LocationTrackingRequest(
-                    heartbeat: heartbeat,
-                    throttle: throttle,
-                    trackingEndTime: () => trackingEvent.ScheduledFinishTime,
-                    onLocationUpdate: (position) => UpdatePosition(position),
-                    onStopTracking: (position) => CreateStopEvent(position)
+                    heartbeatInterval: heartbeat,
+                    throttlingInterval: throttle,
+                    scheduledStopTime: () => trackingEvent.ScheduledFinishTime,
+                    updatePositionAction: (position) => UpdatePosition(position),
+                    StopEvent: (position) => CreateStopEvent(position)
                     );
                 this.updateEvent = updateEvent;
                 environment.ExecuteBackgroundTask(false);

@@ -1,4 +1,3 @@
-using GarvaRel.Shared.Database;
 using GarvaRel.Shared.Db;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ViewModel.MapModel;

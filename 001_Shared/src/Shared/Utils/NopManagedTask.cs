@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using GarvaRel.Shared.Media;
 
 namespace GarvaRel.Shared.Utils
 {

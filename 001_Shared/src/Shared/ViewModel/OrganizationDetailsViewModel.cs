@@ -1,7 +1,6 @@
 using System;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Utils;
-using Res = Res;
 
 namespace GarvaRel.Shared.ViewModel
 {

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static GarvaRel.Shared.Services.AuthService.UserAuthenticationService;
-using GarvaRel.NL.IWSDataAccess.Authentication;
-using GarvaRel.Common.Resources;
 
 namespace GarvaRel.Shared.ViewModel
 {

@@ -1,5 +1,4 @@
 using GarvaRel.Shared.Network.DataTransfer;
-using GarvaRel.Shared.RemoteActions;
 using GarvaRel.Shared.Utils;
 using Xamarin.Auth;
 using GarvaRel.Shared.Model.Iws;

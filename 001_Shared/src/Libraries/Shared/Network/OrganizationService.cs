@@ -102,7 +102,7 @@ namespace GarvaRel.Shared.Network
 			return new OrganizationIcon { FileName = fileName, MediaId = logoId };
 		}
 
-		public async Task<RemoteResponse<RemoteSsaObjects>> GetSsaObjects(long checkpoint, CancellationToken token = default)
+		public async Task<RemoteResponse<RemoteSsaObjects>> GetSsaObjects(long checkpoint = 0, CancellationToken token = default)
 		{
 			var getSsaObjects = await server.GetAsync<RemoteSsaObjects>("api/users/SsaObjects?checkpoint=" + checkpoint, null, token);
 			if (!getSsaObjects.IsOkResponse() && getSsaObjects.StatusCode == Error.InternalServerError)

@@ -1,5 +1,4 @@
 using GarvaRel.Shared.Model;
-using GarvaRel.Shared.Model.PersonnelAccountability;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -36,7 +36,7 @@ namespace GarvaRel.Shared.Network.DataTransfer.Iws
 			{
 				return "Y";
 			}
-			private set
+			set
 			{
 			}
 		}
@@ -48,7 +48,7 @@ namespace GarvaRel.Shared.Network.DataTransfer.Iws
 			{
 				return "Y";
 			}
-			private set
+			set
 			{
 			}
 		}
@@ -124,7 +124,7 @@ namespace GarvaRel.Shared.Network.DataTransfer.Iws
 			{
 				return "Y";
 			}
-			private set
+			set
 			{
 			}
 		}
@@ -136,7 +136,7 @@ namespace GarvaRel.Shared.Network.DataTransfer.Iws
 			{
 				return "Y";
 			}
-			private set
+			set
 			{
 			}
 		}

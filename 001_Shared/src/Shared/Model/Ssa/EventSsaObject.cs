@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GarvaRel.Shared.ErrorManagement.ErrorHandler;
+using static GarvaRel.Shared.ErrorManagement.ErrorHandler;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ViewModel;
 

@@ -1,5 +1,4 @@
 using GarvaRel.Shared.Model.Iws;
-using GarvaRel.Shared.Model.Iws.Cp;
 using GarvaRel.Shared.Network.DataTransfer.Iws;
 
 namespace GarvaRel.Shared.Network.Iws

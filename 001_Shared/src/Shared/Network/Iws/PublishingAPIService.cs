@@ -1,13 +1,8 @@
-using GarvaRel.Common.Data;
-using GarvaRel.Common.Work;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Interface.Publishing;
-using GarvaRel.Shared.Localization;
 using GarvaRel.Shared.Model.Iws;
 using GarvaRel.Shared.Network.DataTransfer.Iws;
 using GarvaRel.Shared.Network.IWSAPI;
-using GarvaRel.Shared.Network.Web;
-using GarvaRel.Shared.Network.WebTools.LoginConstants;
 using GarvaRel.Shared.Services;
 using GarvaRel.Shared.Services.AuthService;
 using GarvaRel.Shared.Utils;

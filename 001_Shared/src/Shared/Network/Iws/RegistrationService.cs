@@ -25,7 +25,7 @@ namespace GarvaRel.Shared.Network
             }
         }
 
-        public async Task<string> RegisterWithEmail(string email, string udid, CancellationToken token)
+        public async Task<string> RegisterWithEmail(string email, string udid, CancellationToken token = default(CancellationToken))
         {
             var body = new RemoteEmailRegistration { email = email, udid = udid };
 
@@ -39,7 +39,7 @@ namespace GarvaRel.Shared.Network
             return result.Result.EmailRegistrationKey;
         }
 
-        public async Task<CheckOnEmail> VerifyEmail(string email, string registrationKey, CancellationToken token)
+        public async Task<CheckOnEmail> VerifyEmail(string email, string registrationKey, CancellationToken token = default(CancellationToken))
         {
             var parameters = new Dictionary<string, object>
             {

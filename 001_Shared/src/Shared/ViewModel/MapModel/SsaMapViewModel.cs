@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using Shared.Utils;
+using GarvaRel.Shared.Utils;
 
 namespace GarvaRel.Shared.ViewModel.MapModel
 {

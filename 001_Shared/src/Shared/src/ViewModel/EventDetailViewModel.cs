@@ -7,6 +7,7 @@ namespace GarvaRel.Shared.ViewModel
 	using GarvaRel.Shared.Services;
 	using GarvaRel.Shared.Utils;
 	using Res;
+	using AuthService = GarvaRel.Shared.Services.AuthService;
 
 	public class EventDetailViewModel : ViewModel
 	{

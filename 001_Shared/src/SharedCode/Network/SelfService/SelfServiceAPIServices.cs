@@ -4,7 +4,6 @@ using GarvaRel.Shared.Interface;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network.IWSAPI;
 using GarvaRel.Shared.Utils;
-using MessageBus;
 using Shared.Model.SelfService;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -61,7 +60,7 @@ namespace Shared.Network.SelfService
                         devicevalue += item.Extn;
                     }
 
-                    if (item.FieldType != ProfileItemFieldType.ATTRIBUTE)
+                    if (item.FieldType != FieldType.TEXT)
                     {
                         payload.Add($"Device:{item.CommonName}", devicevalue);
                     }

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network;
+using FileInfo = GarvaRel.Shared.Network.FileInfo;
 
 namespace GarvaRel.Shared.Interface
 {

@@ -58,7 +58,8 @@ namespace GarvaRel.Shared.Model
 		Xml = 7,
 		Html = 8,
 		Kml = 9,
-		Other = 10
+		Other = 10,
+		Image = Photo
 	}
 
     public enum CheckinCheckoutStatus
@@ -78,7 +79,8 @@ namespace GarvaRel.Shared.Model
     public enum TrackingEventType
     {
         TrackingStarted,
-        TrackingStopped
+        TrackingStopped,
+        Start = TrackingStarted
     }
 
     public enum ScheduleRunningState

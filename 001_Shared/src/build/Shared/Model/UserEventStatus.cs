@@ -5,6 +5,8 @@ namespace GarvaRel.Shared.Model
         InProgress,
         Completed,
         Failed,
-        Cancelled
+        Cancelled,
+        Pending = InProgress,
+        Sending = InProgress
     };
 }

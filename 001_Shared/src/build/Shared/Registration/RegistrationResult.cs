@@ -6,6 +6,10 @@ namespace GarvaRel.Shared.Registration
         Cancelled,
         Error,
         VerifiedButNotRegistered,
-        Unknown
+        Unknown,
+        Successful,
+        ExternalAuthenticationRequired,
+        LightCredentialRequired,
+        UserEmailRequired
     }
 }

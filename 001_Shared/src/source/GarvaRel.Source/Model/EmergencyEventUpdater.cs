@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using GarvaRel.Shared.Network;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Source.Utils;
+using JetBrains.Annotations;
 
 namespace GarvaRel.Shared.Model
 {

@@ -265,7 +265,7 @@ namespace  GarvaRel.Shared.Services
             Func<string, string, string, string, string, CancellationToken, Task<RemoteIWSAPIResponse<TResult>>> request,
            Func<Error, Task<bool>> executeOnError,
             string arg1,
-            string arg2,
+            string arg2 = null,
             string arg3 = null,
             string arg4 = null,
             string arg5 = null,

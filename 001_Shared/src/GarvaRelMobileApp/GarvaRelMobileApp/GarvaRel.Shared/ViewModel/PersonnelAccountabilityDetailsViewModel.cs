@@ -1,7 +1,6 @@
 using System;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Model;
-using GarvaRel.Shared.Model.PersonnelAccountability;
 using GarvaRel.Shared.Services.AuthService;
 using GarvaRel.Shared.Utils;
 using Xamarin.Auth;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GarvaRel.Shared.Utils.Logger;
 using GarvaRel.Shared.Utils;
 
 namespace GarvaRel.Shared.Services.EmergencyNumber

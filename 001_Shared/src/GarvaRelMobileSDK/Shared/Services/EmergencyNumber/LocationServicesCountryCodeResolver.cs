@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Utils;
-using GarvaRel.Shared.Utils.Logger;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 

@@ -10,7 +10,6 @@ using GarvaRel.Shared.Network.IWSAPI;
 using GarvaRel.Shared.Network.Iws;
 using System.Threading.Tasks;
 using System.Linq;
-using GarvaRel.Shared.Utils.Logger;
 using System.Threading;
 using Token = System.Threading.CancellationToken;
 using ExecuteOnError = System.Func<GarvaRel.Shared.ErrorManagement.Error, System.Threading.Tasks.Task<bool>>;

@@ -4,6 +4,9 @@ namespace GarvaRel.Shared.Model.Ssa
     {
         Panic,
         Report,
-        Checkin
+        Checkin,
+        Sos,
+        RunningLate,
+        Emergency
     }
 }

@@ -5,6 +5,8 @@ namespace GarvaRel.Shared.Model.Ssa
         Person,
         Event,
         Shape,    
-        AlertAttachment
+        AlertAttachment,
+        AdHoc,
+        Circle
     }
 }

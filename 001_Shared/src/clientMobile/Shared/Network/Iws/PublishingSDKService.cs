@@ -15,6 +15,7 @@ namespace GarvaRel.Shared.Network.Iws
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
+    using ResponseOption = GarvaRel.Shared.Network.DataTransfer.Iws.ResponseOption;
 
     /// <summary>
     /// Iws service facade

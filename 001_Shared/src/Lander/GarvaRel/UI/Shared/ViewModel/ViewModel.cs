@@ -127,7 +127,7 @@ namespace GarvaRel.Shared.ViewModel
             return await ShowConfirmDialogAsync(model);
         }
 
-        public async Task<IBusyIndicator> CreateBusyIndicator(string message, Action onCancel = null)
+        public async Task<IBusyIndicator> CreateBusyIndicator(string message = null, Action onCancel = null)
         {
             return await BusyIndicatorFactory.CreateAsync(message, onCancel);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using GarvaRel.Shared.Model.Ssa;
-using GarvaRel.Shared.UI.Interface;
 using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ViewModel.SsaDetails;
 using GarvaRel.Shared.Model;

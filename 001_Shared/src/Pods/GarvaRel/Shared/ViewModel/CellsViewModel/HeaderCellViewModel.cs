@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Model.Ssa;
-using GarvaRel.Shared.ModelData.Reports;
 using GarvaRel.Shared.UserTasks;
 using GarvaRel.Shared.Utils;
 

@@ -2,9 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using GarvaRel.Shared.Model;
-using GarvaRel.Shared.Model.Data;
 using GarvaRel.Shared.Model.Ssa;
-using GarvaRel.Shared.ModelData;
 using Shared.Interface;
 using GarvaRel.Shared.UserTasks;
 using GarvaRel.Shared.Utils;
@@ -136,7 +134,7 @@ namespace GarvaRel.Shared.ViewModel.CellsViewModel
 		async Task<string> GetSsaAttachmentFileName()
 		{
 			CancellationToken t = new CancellationToken();
-			MediaData data = await OrganizationConnection.Instance.MediaProvider.GetMediaAsync(ThumbnailId, t);
+			SsaMedia data = await OrganizationConnection.Instance.MediaProvider.GetMediaAsync(ThumbnailId, t);
 			return data.FullFileName; 
 		}
 

@@ -1,0 +1,6 @@
+namespace GarvaRel.Shared.Network.DataTransfer
+{
+    public class RegisterDeviceAddressResult
+    {
+    }
+}

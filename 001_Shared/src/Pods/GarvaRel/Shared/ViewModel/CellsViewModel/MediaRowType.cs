@@ -1,0 +1,8 @@
+namespace GarvaRel.Shared.ViewModel.CellsViewModel
+{
+    public enum MediaRowType
+    {
+        Text,
+        Media
+    }
+}

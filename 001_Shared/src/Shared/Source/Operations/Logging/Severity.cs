@@ -1,0 +1,11 @@
+namespace GarvaRel.Shared
+{
+    public enum Severity
+    {
+        Trace,
+        Verbose,
+        Info,
+        Warn,
+        Error
+    }
+}

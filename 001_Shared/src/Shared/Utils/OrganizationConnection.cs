@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DSoft.Messaging;
+using GarvaRel.Shared.Media;
+using GarvaRel.Shared.Model;
+using GarvaRel.Shared.Network;
+using GarvaRel.Shared.Pollers;
+using GarvaRel.Shared.Registration;
+using GarvaRel.Shared.Services;
+using GarvaRel.Shared.Services.AuthService;
+using Shared.Services.AuthService;
+using Shared.Model.SelfService;
+
+namespace GarvaRel.Shared.Utils
+{
+    // The session with the organization the app is connected to: its configuration, its server and the pollers that keep them fresh.
+    public class OrganizationConnection
+    {
+        private class ConnectionChangedEvent : MessageBusEvent
+        {
+            public override string EventId => nameof(OrganizationConnectionChangedEvent);
+        }
+
+        private static readonly AsyncLock connectionLock = new AsyncLock();
+
+        private OrganizationConfigurationPoller configurationPoller;
+        private EventCategoriesPoller categoriesPoller;
+
+        public static OrganizationConnection Instance { get; private set; }
+
+        public static bool IsConnected => Instance != null;
+
+        public static MessageBusEvent OrganizationConnectionChangedEvent { get; } = new ConnectionChangedEvent();
+
+        public event Action OnUpdateHandler;
+
+        public Organization Configuration { get; private set; }
+        public OrganizationUser User => Configuration.User;
+        public int OrganizationId => Configuration.Id;
+        public AuthorizedPssServer Server { get; private set; }
+        public Events Events { get; private set; }
+        public MediaProvider MediaProvider { get; private set; }
+        public SsaObjects SsaObjects { get; private set; }
+        public EventCategories EventCategories { get; private set; } = new EventCategories(new List<EventCategory>());
+        public Dictionary<string, Dictionary<string, DeviceOrAttribute>> SelfServiceCache { get; set; } = new Dictionary<string, Dictionary<string, DeviceOrAttribute>>();
+
+        public bool IsTracking => Events?.ActiveTrackingEvent != null;
+        public bool IsCollaborationEnabled => Configuration.IsCollaborationEnabled;
+        public bool IsCollabInitCompleted { get; set; }
+        public bool IsCollaborationAutoEnrolmentStarted { get; set; }
+        public bool IsUserAuthenticatedViaBiometric { get; set; }
+        public bool IsUserAuthenticationInFallbackMode { get; set; }
+        public bool IsDialogOnOrgConfigChangeShowingForLocWithResponse { get; set; }
+        public bool IsLogOutFeatureEnabled { get; private set; }
+
+        private OrganizationConnection(Organization organization)
+        {
+            Configuration = organization;
+            Server = new AuthorizedPssServer(string.IsNullOrEmpty(organization.RemotePssUrl) ? Settings.Instance.PssUrlOrDefault : organization.RemotePssUrl, organization.User);
+        }
+
+        public static async Task ConnectAsync(Organization organization)
+        {
+            using (await connectionLock.Lock())
+            {
+                if (Instance != null)
+                {
+                    Instance.Close();
+                }
+                Logger.Info("Connecting to organization " + organization.Id);
+                var connection = new OrganizationConnection(organization);
+                Instance = connection;
+                Settings.Instance.ActiveOrganizationId = organization.Id;
+                await connection.StartAsync(organization.Checkpoint == 0);
+            }
+            MessageBus.Default.Post(OrganizationConnectionChangedEvent);
+        }
+
+        public static async Task DisconnectAsync()
+        {
+            using (await connectionLock.Lock())
+            {
+                if (Instance == null)
+                {
+                    return;
+                }
+                Logger.Info("Disconnecting from organization " + Instance.OrganizationId);
+                Instance.Close();
+                Instance = null;
+                Settings.Instance.ActiveOrganizationId = 0;
+            }
+            MessageBus.Default.Post(new DisconnectEvent());
+            MessageBus.Default.Post(OrganizationConnectionChangedEvent);
+        }
+
+        private async Task StartAsync(bool isNewRegistration)
+        {
+            var mediaRepository = new MediaRepository(new MediaDownloadManager(this));
+            MediaProvider = new MediaProvider(mediaRepository);
+            SsaObjects = new SsaObjects(this, mediaRepository);
+            Events = new Events(this, mediaRepository);
+            configurationPoller = new OrganizationConfigurationPoller(Server, Configuration, OnNewConfiguration, isNewRegistration);
+            categoriesPoller = new EventCategoriesPoller(this, categories => EventCategories = categories, isNewRegistration);
+            await configurationPoller.StartAsync();
+            await categoriesPoller.StartAsync();
+            await SsaObjects.InitAsync();
+            await Events.InitAsync();
+        }
+
+        private void Close()
+        {
+            configurationPoller?.Dispose();
+            categoriesPoller?.Dispose();
+            SsaObjects?.Dispose();
+            Events?.Dispose();
+        }
+
+        private void OnNewConfiguration(Organization organization)
+        {
+            Configuration = organization;
+            OnUpdateHandler?.Invoke();
+        }
+
+        public Task RefreshConfigurationAsync()
+        {
+            return configurationPoller.RefreshAsync();
+        }
+
+        public Task RefreshConfigurationForAccessTokenAsync()
+        {
+            return configurationPoller.RefreshAsync();
+        }
+
+        public Task RefreshCategoriesAsync()
+        {
+            return categoriesPoller.RefreshAsync();
+        }
+
+        public IAPIContext GetAPIContext()
+        {
+            return APIContext.Instance;
+        }
+
+        // Signing out is offered while an operator token for this organization is stored.
+        public async Task UpdateLogOutFeatureAsync()
+        {
+            IsLogOutFeatureEnabled = await APIContext.Instance.IsAuthenticationAccessTokenAvailable(Configuration.Code);
+        }
+    }
+}

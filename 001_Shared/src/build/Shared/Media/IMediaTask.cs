@@ -1,0 +1,6 @@
+namespace GarvaRel.Shared.Media
+{
+    public interface IMediaTask : IManagedTask<int>
+    {
+    }
+}

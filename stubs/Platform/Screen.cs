@@ -1,0 +1,58 @@
+// Stands in for the app's screens: what each screen hands its view model (UI thread, dialogs, busy indicator).
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using GarvaRel.Shared.ViewModel;
+
+namespace GarvaRel.Stubs.Platform
+{
+    public static class Screen
+    {
+        // Button index the next dialogs answer with (0 = first button); a run may change it.
+        public static Func<IDialogModel, int> Answer { get; set; } = dialog => 0;
+
+        public static List<IDialogModel> Dialogs { get; } = new List<IDialogModel>();
+
+        public static Action<string> Output { get; set; } = Console.WriteLine;
+
+        public static T Attach<T>(T viewModel) where T : ViewModel
+        {
+            viewModel.RunOnUiThreadCallback = action => action();
+            viewModel.DialogCallback = ShowDialogAsync;
+            viewModel.BusyIndicatorFactory = new BusyIndicatorFactory();
+            viewModel.OpenLocationSettingsCallback = () => Output("[settings] location settings opened");
+            return viewModel;
+        }
+
+        private static Task<int> ShowDialogAsync(IDialogModel dialog)
+        {
+            lock (Dialogs)
+            {
+                Dialogs.Add(dialog);
+            }
+            Output($"[dialog] {dialog.Title}: {dialog.Message} [{string.Join(" | ", dialog.ButtonLabels ?? new string[0])}]");
+            return Task.FromResult(Answer(dialog));
+        }
+
+        private class BusyIndicatorFactory : IBusyIndicatorFactory
+        {
+            public Task<IBusyIndicator> CreateAsync(string message, Action onCancel = null)
+            {
+                Output("[busy] " + message);
+                return Task.FromResult<IBusyIndicator>(new BusyIndicator());
+            }
+        }
+
+        private class BusyIndicator : IBusyIndicator
+        {
+            public void ChangeMessage(string lable)
+            {
+                Output("[busy] " + lable);
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}

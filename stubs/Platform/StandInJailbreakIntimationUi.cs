@@ -1,0 +1,15 @@
+// Stands in for the app projects' IJailbreakIntimationUi: shows the project's JailbreakDetectionViewModel; the app closes once the user has read it.
+using System.Threading.Tasks;
+using GarvaRel.Shared.JailbreakDetection;
+using GarvaRel.Shared.ViewModel;
+
+namespace GarvaRel.Stubs.Platform
+{
+    public class StandInJailbreakIntimationUi : IJailbreakIntimationUi
+    {
+        public Task ShowAsync()
+        {
+            return PlatformScreens.Prepare(new JailbreakDetectionViewModel(() => PlatformScreens.TerminateApplication())).ShowAsync();
+        }
+    }
+}
