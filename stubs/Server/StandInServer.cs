@@ -2,6 +2,7 @@
 // connection: e-mail registration and verification, PSS discovery, device verification, configuration, event
 // categories, media and logs. Listens on 127.0.0.1 only; state in memory, seeded from data.json beside it.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.Json;
@@ -54,7 +55,7 @@ namespace GarvaRel.Stubs.Server
             app.MapFallback(context =>
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;
-                return context.Response.WriteAsJsonAsync(Envelope("NotFound", "The stand-in has no route for this request."));
+                return context.Response.WriteAsJsonAsync(MakeEnvelope("NotFound", "The stand-in has no route for this request."));
             });
             return app;
         }
@@ -266,9 +267,9 @@ namespace GarvaRel.Stubs.Server
                     LogoMediaId = org.LogoMediaId,
                     EmergencyContactNumber = vps.EmergencyContactNumber
                 },
-                MobileFeatureEnabled = new System.Collections.Generic.Dictionary<string, bool>(s.MobileFeatureEnabled),
-                MobileFlags = new System.Collections.Generic.Dictionary<string, bool>(s.MobileFlags),
-                OtherSettings = new System.Collections.Generic.Dictionary<string, string>(s.OtherSettings)
+                MobileFeatureEnabled = new Dictionary<string, bool>(s.MobileFeatureEnabled),
+                MobileFlags = new Dictionary<string, bool>(s.MobileFlags),
+                OtherSettings = new Dictionary<string, string>(s.OtherSettings)
                 {
                     ["OrgnizationToken"] = org.Code,
                     ["IwsAccessToken"] = user.IwsAccessToken,
@@ -341,19 +342,19 @@ namespace GarvaRel.Stubs.Server
             return options;
         }
 
-        private static Envelope Envelope(string status, string message, object result = null)
+        private static Envelope MakeEnvelope(string status, string message, object result = null)
         {
             return new Envelope { StatusCode = status, StatusCodeString = status, StatusMessage = message, Result = result };
         }
 
         private static IResult Ok(object result)
         {
-            return Results.Json(Envelope("Ok", "", result));
+            return Results.Json(MakeEnvelope("Ok", "", result));
         }
 
         private static IResult Fail(string status, string message, int httpStatus = StatusCodes.Status200OK)
         {
-            return Results.Json(Envelope(status, message), statusCode: httpStatus);
+            return Results.Json(MakeEnvelope(status, message), statusCode: httpStatus);
         }
     }
 }

@@ -55,8 +55,8 @@ namespace GarvaRel.Stubs.Server
         public string DisplayName { get; set; }
         public bool IsOperator { get; set; }
         public long OperatorId { get; set; }
-        public string OperatorUsername { get; set; }
-        public string Pin { get; set; }
+        public string OperatorUsername { get; set; } = "";
+        public string Pin { get; set; } = "";
         public string IwsAccessToken { get; set; }
         public string IwsRefreshToken { get; set; }
         public DateTimeOffset IwsAccessTokenExpires { get; set; }
