@@ -16,7 +16,7 @@ using Microsoft.Extensions.Logging;
 
 namespace GarvaRel.Stubs.Server
 {
-    public static class StandInServer
+    public static partial class StandInServer
     {
         public const string DefaultUrl = "http://127.0.0.1:5080";
 

@@ -89,7 +89,7 @@ namespace GarvaRel.Stubs.Server
         public DateTimeOffset Received { get; set; }
     }
 
-    public class Store
+    public partial class Store
     {
         public static readonly TimeSpan IwsAccessTokenLifetime = TimeSpan.FromHours(1);
 
