@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using GarvaRel.Shared.Utils;
 using GarvaRel.Shared.ViewModel;
 
 namespace GarvaRel.Stubs.Platform
@@ -19,7 +20,7 @@ namespace GarvaRel.Stubs.Platform
         {
             viewModel.RunOnUiThreadCallback = action => action();
             viewModel.DialogCallback = ShowDialogAsync;
-            viewModel.BusyIndicatorFactory = new BusyIndicatorFactory();
+            viewModel.BusyIndicatorFactory = DiContainer.Default.Resolve<IBusyIndicatorFactory>();
             viewModel.OpenLocationSettingsCallback = () => Output("[settings] location settings opened");
             return viewModel;
         }
@@ -32,27 +33,6 @@ namespace GarvaRel.Stubs.Platform
             }
             Output($"[dialog] {dialog.Title}: {dialog.Message} [{string.Join(" | ", dialog.ButtonLabels ?? new string[0])}]");
             return Task.FromResult(Answer(dialog));
-        }
-
-        private class BusyIndicatorFactory : IBusyIndicatorFactory
-        {
-            public Task<IBusyIndicator> CreateAsync(string message, Action onCancel = null)
-            {
-                Output("[busy] " + message);
-                return Task.FromResult<IBusyIndicator>(new BusyIndicator());
-            }
-        }
-
-        private class BusyIndicator : IBusyIndicator
-        {
-            public void ChangeMessage(string lable)
-            {
-                Output("[busy] " + lable);
-            }
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

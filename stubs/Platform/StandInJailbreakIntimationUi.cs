@@ -9,7 +9,7 @@ namespace GarvaRel.Stubs.Platform
     {
         public Task ShowAsync()
         {
-            return PlatformScreens.Prepare(new JailbreakDetectionViewModel(() => PlatformScreens.TerminateApplication())).ShowAsync();
+            return Screen.Attach(new JailbreakDetectionViewModel(() => PlatformActions.TerminateApplication())).ShowAsync();
         }
     }
 }

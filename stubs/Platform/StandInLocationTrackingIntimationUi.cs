@@ -14,7 +14,7 @@ namespace GarvaRel.Stubs.Platform
         {
             var minutes = LocationTrackingViewModel.Instance.LocationTrackingIntervalInMinutes;
             var message = string.Format(global::Shared.Utils.ResourceManager.location_disclaimer_1, minutes == 1 ? "minute" : minutes + " minutes");
-            var screen = PlatformScreens.Prepare(new GarvaRel.Shared.ViewModel.ViewModel());
+            var screen = Screen.Attach(new GarvaRel.Shared.ViewModel.ViewModel());
             return screen.ShowDialogAsync(Title, message, new[] { Res.strings.OK });
         }
     }

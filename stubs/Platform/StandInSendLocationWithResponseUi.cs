@@ -10,7 +10,7 @@ namespace GarvaRel.Stubs.Platform
         // The user's choice is stored by the view model; no screen here shows the setting, so there is nothing to refresh.
         public Task ShowAsync()
         {
-            return PlatformScreens.Prepare(new UserConsentDialogViewModel(null)).ShowAsync();
+            return Screen.Attach(new UserConsentDialogViewModel(null)).ShowAsync();
         }
     }
 }

@@ -9,12 +9,12 @@ namespace GarvaRel.Stubs.Platform
     {
         public Task ShowDialogAsync()
         {
-            return PlatformScreens.Prepare(new UserAuthenticationViewModel()).ShowAsync();
+            return Screen.Attach(new UserAuthenticationViewModel()).ShowAsync();
         }
 
         public Task<int> ShowAuthFailureDialogAsync()
         {
-            return PlatformScreens.Prepare(new UserAuthenticationViewModel()).ShowAuthFailureDialogAsync();
+            return Screen.Attach(new UserAuthenticationViewModel()).ShowAuthFailureDialogAsync();
         }
     }
 }

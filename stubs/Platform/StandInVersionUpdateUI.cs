@@ -10,7 +10,7 @@ namespace GarvaRel.Stubs.Platform
     {
         public Task Show(DateTime expiryTime)
         {
-            var viewModel = PlatformScreens.Prepare(new VersionExpiryDialogViewModel(() => PlatformScreens.OpenStore(), () => PlatformScreens.TerminateApplication()));
+            var viewModel = Screen.Attach(new VersionExpiryDialogViewModel(() => PlatformActions.OpenStore(), () => PlatformActions.TerminateApplication()));
             return viewModel.Show(expiryTime);
         }
     }
