@@ -20,6 +20,8 @@ namespace GarvaRel.Stubs.Platform
         public static void Register(string workingFolder)
         {
             var container = DiContainer.Default;
+            // A phone always has a documents folder; the app's log file (FileLogger) is written there.
+            System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments, System.Environment.SpecialFolderOption.Create));
 
             // The project's own implementations.
             container.Register<IDao>(new Dao());
@@ -36,6 +38,8 @@ namespace GarvaRel.Stubs.Platform
             container.Register<IJailbreakDetection>(new StandInJailbreakDetection());
             container.Register<ISimService>(new StandInSimService());
             container.Register<IBLEScanner>(new StandInBLEScanner());
+            container.Register<IBLEConnectionManager>(new StandInBLEConnectionManager());
+            container.Register<IDeviceBluetoothState>(new StandInDeviceBluetoothState());
             container.Register<IHttpMessageHandlerFactory>(new StandInHttpMessageHandlerFactory());
             container.Register<IMediaTaskFactory>(new StandInMediaTaskFactory());
             container.Register<global::Shared.Interface.IDistanceCalculator>(new HaversineDistanceCalculator());

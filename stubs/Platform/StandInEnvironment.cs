@@ -9,6 +9,7 @@ using GarvaRel.Shared;
 using GarvaRel.Shared.ErrorManagement;
 using GarvaRel.Shared.Registration;
 using GarvaRel.Shared.Services.AuthService;
+using GarvaRel.Shared.Utils;
 using Shared.Interface;
 
 namespace GarvaRel.Stubs.Platform
@@ -32,6 +33,9 @@ namespace GarvaRel.Stubs.Platform
 
         // Test-automation e-mail addresses that register without a verification mail (AutomationEmailVerifier), by lower-case address.
         public static Dictionary<string, AutomationEmailVerifier.UserAndDevice> AutomationEmails { get; set; } = new Dictionary<string, AutomationEmailVerifier.UserAndDevice>();
+
+        // The IWS user name the operator types into the sign-in page (sent as login_hint); null: the page is left unanswered.
+        public static string OAuthUsername { get; set; }
 
         // The smart card in the reader: the client certificate presented to the smart-card sign-in page; null when no card is inserted.
         public static System.Security.Cryptography.X509Certificates.X509Certificate2 SmartCardCertificate { get; set; }
@@ -63,8 +67,9 @@ namespace GarvaRel.Stubs.Platform
         public string Manufacturer() => DeviceManufacturer;
 
         // The system browser: opens the authorize page and follows its redirects until it reaches the app's redirect URL,
-        // which it hands to the authenticator (the browser's "page loaded" callback on a phone). A page that stops
-        // short of the redirect (a sign-in form) cannot be filled in here: the authenticator then gets an error redirect.
+        // which it hands to the authenticator (the browser's "page loaded" callback on a phone). The user's sign-in is
+        // OAuthUsername, sent with the first request; a page that stops short of the redirect (a sign-in form) cannot be
+        // filled in here: the authenticator then gets an error redirect.
         public void OAuthLogin(CustomOAuth2Authenticator authenticator)
         {
             _ = BrowseOAuthAsync(authenticator);
@@ -76,6 +81,10 @@ namespace GarvaRel.Stubs.Platform
             try
             {
                 var url = await authenticator.GetInitialUrlAsync();
+                if (!string.IsNullOrEmpty(OAuthUsername))
+                {
+                    url = new Uri(url.OriginalString + "&login_hint=" + Uri.EscapeDataString(OAuthUsername));
+                }
                 var redirectText = HttpUtility.ParseQueryString(url.Query)["redirect_uri"];
                 redirect = string.IsNullOrEmpty(redirectText) ? null : new Uri(redirectText);
                 using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
@@ -118,7 +127,9 @@ namespace GarvaRel.Stubs.Platform
         private static bool SameEndpoint(Uri a, Uri b) =>
             string.Equals(a.GetLeftPart(UriPartial.Path).TrimEnd('/'), b.GetLeftPart(UriPartial.Path).TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
 
-        // Loads the smart-card sign-in page presenting the card's certificate, following redirects.
+        // Loads the smart-card sign-in page presenting the card's certificate, following redirects, and hands the app's
+        // redirect URL to the API context. Over plain HTTP the certificate goes in the Client-Cert header (RFC 9440), as
+        // a TLS-terminating proxy passes it on.
         public async Task SmartCardAuthenticationAsync(Uri uri)
         {
             if (SmartCardCertificate == null)
@@ -129,6 +140,7 @@ namespace GarvaRel.Stubs.Platform
             handler.ClientCertificates.Add(SmartCardCertificate);
             using (var client = new HttpClient(handler))
             {
+                client.DefaultRequestHeaders.Add("Client-Cert", ":" + Convert.ToBase64String(SmartCardCertificate.RawData) + ":");
                 var url = uri;
                 for (int i = 0; i < MaxRedirects && IsWebUrl(url); i++)
                 {
@@ -144,6 +156,10 @@ namespace GarvaRel.Stubs.Platform
                         }
                         url = new Uri(url, response.Headers.Location);
                     }
+                }
+                if (!IsWebUrl(url))
+                {
+                    OrganizationConnection.Instance.GetAPIContext().OnPageLoading(url);
                 }
             }
         }

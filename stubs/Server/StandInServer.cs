@@ -49,9 +49,17 @@ namespace GarvaRel.Stubs.Server
                 app.Logger.LogInformation("{Method} {Path}{Query} -> {Status}", context.Request.Method, context.Request.Path,
                                           context.Request.QueryString, context.Response.StatusCode);
             });
+            UseVersionExpiry(app);
             MapRegistration(app);
             MapConnection(app.MapGroup("api").AddEndpointFilter((c, n) => Authorize(c, n, StatusCodes.Status200OK)));
             MapMedia(app.MapGroup("api/multimedia").AddEndpointFilter((c, n) => Authorize(c, n, StatusCodes.Status401Unauthorized)));
+            MapAlerts(app.MapGroup("api/alerts").AddEndpointFilter((c, n) => Authorize(c, n, StatusCodes.Status200OK)));
+            MapIwsAuth(app);
+            MapSelfService(app);
+            MapCollaboration(app);
+            MapPublishing(app);
+            MapAccountability(app);
+            MapEvents(app.MapGroup("api").AddEndpointFilter((c, n) => Authorize(c, n, StatusCodes.Status200OK)));
             app.MapFallback(context =>
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;

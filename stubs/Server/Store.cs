@@ -14,6 +14,8 @@ namespace GarvaRel.Stubs.Server
     public class StandInData
     {
         public List<Organization> Organizations { get; set; } = new List<Organization>();
+        // App versions the PSS no longer serves, or soon will not (see Store.VersionExpiry).
+        public List<AppVersionExpiry> AppVersions { get; set; } = new List<AppVersionExpiry>();
     }
 
     public class Organization
@@ -23,6 +25,17 @@ namespace GarvaRel.Stubs.Server
         public List<string> MappedDomains { get; set; } = new List<string>();
         public RemoteSettings Settings { get; set; } = new RemoteSettings();
         public List<EventCategory> EventCategories { get; set; } = new List<EventCategory>();
+        // Alerts published to users of the organization (see AlertMessage).
+        public List<AlertMessage> Alerts { get; set; } = new List<AlertMessage>();
+        // The IWS API's self-service profile fields and subscribable organizations; collaboration, where it is set up.
+        public SelfServiceData SelfService { get; set; } = new SelfServiceData();
+        public CollaborationData Collaboration { get; set; }
+        // The organization's IWS user accounts (operators), see IwsAccount.
+        public List<IwsAccount> IwsAccounts { get; set; } = new List<IwsAccount>();
+        // The templates, distribution lists and devices operators publish with (see PublishingData).
+        public PublishingData Publishing { get; set; } = new PublishingData();
+        // The people and personnel accountability events of the organization's IWS (see AccountabilityData).
+        public AccountabilityData Accountability { get; set; } = new AccountabilityData();
 
         // Set by the server: unix seconds of the last change of the settings.
         [JsonIgnore] public long Checkpoint { get; set; }
@@ -121,6 +134,9 @@ namespace GarvaRel.Stubs.Server
                     Data = LogoPng.Create(org.Code)
                 };
             }
+            PublishDataFileAlerts();
+            PublishAccountabilityEvents();
+            SetVersionExpiries(data.AppVersions);
         }
 
         public IReadOnlyList<Organization> Organizations => organizations;
@@ -241,6 +257,7 @@ namespace GarvaRel.Stubs.Server
                         DisplayName = registration.Email.Substring(0, registration.Email.IndexOf('@'))
                     };
                     users.Add(user);
+                    LinkIwsAccount(user, org);
                 }
                 foreach (var old in devices.Values.Where(d => d.User == user && d.Udid == registration.Udid).ToList())
                 {
@@ -281,11 +298,13 @@ namespace GarvaRel.Stubs.Server
                         { "USERNAME", user.Email },
                         { "DISPLAYNAME", user.DisplayName },
                         { "OrgCode", user.OrgCode },
+                        { "jti", NewKey(12) },
                         { "nbf", now.ToUnixTimeSeconds() },
                         { "exp", user.IwsAccessTokenExpires.ToUnixTimeSeconds() }
                     });
                     user.IwsRefreshToken = NewKey(32);
-                    user.TokenCheckpoint = now.ToUnixTimeSeconds();
+                    // A later checkpoint than any the client has seen, even within the same second.
+                    user.TokenCheckpoint = Math.Max(now.ToUnixTimeSeconds(), Math.Max(user.TokenCheckpoint, FindOrganizationByCode(user.OrgCode).Checkpoint) + 1);
                 }
                 return user;
             }

@@ -10,7 +10,7 @@ namespace GarvaRel.Tests
         [Fact]
         public async Task AFreshInstallOpensFirstTimeRegistration()
         {
-            App.Start();
+            await Session.FreshInstallAsync();
             var opened = "";
             var launcher = Screen.Attach(new LauncherViewModel(
                 () => opened = "registration",

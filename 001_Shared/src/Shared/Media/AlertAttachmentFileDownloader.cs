@@ -14,6 +14,8 @@ namespace GarvaRel.Shared.Media
 	public class AlertAttachmentFileDownloader
 	{
 		public static readonly SemaphoreSlim DownloadThrottle = new SemaphoreSlim(2, 2);
+		// The main media and the thumbnail of an attachment are saved in one row: one download at a time reads and writes it.
+		static readonly SemaphoreSlim RowLock = new SemaphoreSlim(1, 1);
 		readonly CancellationToken token;
 		readonly MediaInfo mediaInfo;
 		readonly OrganizationService service;
@@ -60,36 +62,44 @@ namespace GarvaRel.Shared.Media
 
 				IFileManager fileManager = DiContainer.Default.Resolve<IFileManager>();
 
-				AlertAttachmentFile alertFileEntity = null;
-
-				if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.MainMedia)
+				await RowLock.WaitAsync();
+				try
 				{
-					alertFileEntity = await dao.Find<AlertAttachmentFile>(a => a.OrganizationId.Equals(organizationId) && a.AlertRemoteId.Equals(mediaInfo.remoteId) && a.MainMediaId.Equals(mediaInfo.Id));
+					AlertAttachmentFile alertFileEntity = null;
+
+					if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.MainMedia)
+					{
+						alertFileEntity = await dao.Find<AlertAttachmentFile>(a => a.OrganizationId.Equals(organizationId) && a.AlertRemoteId.Equals(mediaInfo.remoteId) && a.MainMediaId.Equals(mediaInfo.Id));
+
+						if (alertFileEntity != null)
+							alertFileEntity.MainFileNameLocal = organizationId.ToString() + "-" + fileInfo.OriginalFileName;
+					}
+					else if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.ThumbnailMedia)
+					{
+						alertFileEntity = await dao.Find<AlertAttachmentFile>(a => a.OrganizationId.Equals(organizationId) && a.AlertRemoteId.Equals(mediaInfo.remoteId) && a.ThumbnailId.Equals(mediaInfo.Id));
+
+						if (alertFileEntity != null)
+							alertFileEntity.ThumbnailFileNameLocal = organizationId.ToString() + "-" + fileInfo.OriginalFileName;
+					}
+					else
+					{
+						Logger.Error("File type of the downloaded file is not MainMedia or ThumbnailMedia");
+						return;
+	                }
+
+					fileManager.SaveFile(fileInfo.DownloadedFileName, organizationId.ToString() + "-" + fileInfo.OriginalFileName);
 
 					if (alertFileEntity != null)
-						alertFileEntity.MainFileNameLocal = organizationId.ToString() + "-" + fileInfo.OriginalFileName;
+					{
+	                    if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.MainMedia)
+						    alertFileEntity.MainMediaFileSize = fileManager.GetFileSize(alertFileEntity.MainMediaFullFileName);
+
+						await dao.Update(alertFileEntity);
+					}
 				}
-				else if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.ThumbnailMedia)
+				finally
 				{
-					alertFileEntity = await dao.Find<AlertAttachmentFile>(a => a.OrganizationId.Equals(organizationId) && a.AlertRemoteId.Equals(mediaInfo.remoteId) && a.ThumbnailId.Equals(mediaInfo.Id));
-
-					if (alertFileEntity != null)
-						alertFileEntity.ThumbnailFileNameLocal = organizationId.ToString() + "-" + fileInfo.OriginalFileName;
-				}
-				else
-				{
-					Logger.Error("File type of the downloaded file is not MainMedia or ThumbnailMedia");
-					return;
-                }
-
-				fileManager.SaveFile(fileInfo.DownloadedFileName, organizationId.ToString() + "-" + fileInfo.OriginalFileName);
-
-				if (alertFileEntity != null)
-				{
-                    if (mediaInfo.AttachmentFileType == AlertAttachmentFileType.MainMedia)
-					    alertFileEntity.MainMediaFileSize = fileManager.GetFileSize(alertFileEntity.MainMediaFullFileName);
-
-					await dao.Update(alertFileEntity);
+					RowLock.Release();
 				}
 
 				await OrganizationConnection.Instance.Events.UpdateAlertAttachment(mediaInfo.remoteId);

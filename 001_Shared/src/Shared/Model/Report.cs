@@ -16,7 +16,7 @@ namespace GarvaRel.Shared.Model
         public string CategoryId { get; set; }
         public string CategoryType { get; set; }
         public string Title { get; set; }
-        public string Message { get; private set; }
+        public string Message { get; set; }
         public string PhoneNumber { get; set; }
         
         [Ignore]

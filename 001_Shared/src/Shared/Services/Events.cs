@@ -381,9 +381,9 @@ namespace GarvaRel.Shared.Services
             // there has been an update
             bool didWork = false;
             var foundCrashingAlert = false;
-            var tmpRawEvents = new List<OrganizationRelatedEvent>(rawEvents);
             using (await updateEventListLock.Lock())
             {
+                var tmpRawEvents = new List<OrganizationRelatedEvent>(rawEvents);
                 foreach (var alert in alerts)
                 {
                     int alertEndedTimeInMins = alert.End.GetCurrentDiffInMinutes();

@@ -11,6 +11,7 @@ namespace GarvaRel.Shared.Utils
     public class ChangeConfigurationManager
     {
         public const string JailbreakProtection = "jailbreakprotection";
+        public const string UserAuthentication = "userauthentication";
 
         private readonly Queue<ReadChangeInConfigurationSetting> operations = new Queue<ReadChangeInConfigurationSetting>();
         private bool isExecuting;
@@ -66,6 +67,8 @@ namespace GarvaRel.Shared.Utils
             {
                 case JailbreakProtection:
                     return DiContainer.Default.Resolve<IJailbreakIntimationUi>().ShowAsync();
+                case UserAuthentication:
+                    return DiContainer.Default.Resolve<IUserAuthenticationIntimationUi>().ShowDialogAsync();
                 default:
                     Logger.Warn("Unknown configuration change request: " + operation.RequestType);
                     return Task.CompletedTask;

@@ -1,14 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using DSoft.Messaging;
+using GarvaRel.Shared.ErrorManagement;
+using GarvaRel.Shared.Interface;
+using GarvaRel.Shared.Interface.Publishing;
+using GarvaRel.Shared.Interface.Reporting;
 using GarvaRel.Shared.Media;
 using GarvaRel.Shared.Model;
 using GarvaRel.Shared.Network;
+using GarvaRel.Shared.Network.DataTransfer.Iws;
+using GarvaRel.Shared.Network.Iws;
 using GarvaRel.Shared.Pollers;
 using GarvaRel.Shared.Registration;
 using GarvaRel.Shared.Services;
 using GarvaRel.Shared.Services.AuthService;
+using GarvaRel.Shared.Services.Collaboration;
+using GarvaRel.Shared.Services.Reporting;
 using Shared.Services.AuthService;
 using Shared.Model.SelfService;
 
@@ -47,7 +56,8 @@ namespace GarvaRel.Shared.Utils
 
         public bool IsTracking => Events?.ActiveTrackingEvent != null;
         public bool IsCollaborationEnabled => Configuration.IsCollaborationEnabled;
-        public bool IsCollabInitCompleted { get; set; }
+        // False only while CollaborationViewModel sets up collaboration: switching organizations waits for it.
+        public bool IsCollabInitCompleted { get; set; } = true;
         public bool IsCollaborationAutoEnrolmentStarted { get; set; }
         public bool IsUserAuthenticatedViaBiometric { get; set; }
         public bool IsUserAuthenticationInFallbackMode { get; set; }
@@ -86,6 +96,7 @@ namespace GarvaRel.Shared.Utils
                     return;
                 }
                 Logger.Info("Disconnecting from organization " + Instance.OrganizationId);
+                await CollaborationAPIService.OnOrganizationDisconnected(Instance.Configuration.Code);
                 Instance.Close();
                 Instance = null;
                 Settings.Instance.ActiveOrganizationId = 0;
@@ -106,6 +117,7 @@ namespace GarvaRel.Shared.Utils
             await categoriesPoller.StartAsync();
             await SsaObjects.InitAsync();
             await Events.InitAsync();
+            await UpdateLogOutFeatureAsync();
         }
 
         private void Close()
@@ -120,6 +132,11 @@ namespace GarvaRel.Shared.Utils
         {
             Configuration = organization;
             OnUpdateHandler?.Invoke();
+            if (organization.PrevUserAuthMethod != organization.UserAuthMethod)
+            {
+                ChangeConfigurationManager.Instance.QueueOperation(new ViewModel.ReadChangeInConfigurationSetting { RequestType = ChangeConfigurationManager.UserAuthentication });
+                ChangeConfigurationManager.Instance.ExecuteNextOperation();
+            }
         }
 
         public Task RefreshConfigurationAsync()
@@ -147,5 +164,49 @@ namespace GarvaRel.Shared.Utils
         {
             IsLogOutFeatureEnabled = await APIContext.Instance.IsAuthenticationAccessTokenAvailable(Configuration.Code);
         }
+
+        // Publishing goes through the IWS REST API where the organization's IWS offers it for publishing, else through the
+        // SDK listener in the operator's session: null until the operator has logged in (LoginToPublishServiceAsync).
+        public Task<IPublishingService> GetPublishService()
+        {
+            if (DiContainer.Default.Resolve<IPlatformFeatures>().IsPublishingAPISupported())
+            {
+                return Task.FromResult<IPublishingService>(new PublishingAPIService());
+            }
+            return Task.FromResult(publishService);
+        }
+
+        // The operator's login to the SDK listener; its session serves publishing and delivery summaries until it expires.
+        public async Task LoginToPublishServiceAsync(string password, CancellationToken token)
+        {
+            var server = new IwsServer(Configuration, OnPublishSessionExpired);
+            var response = await server.PostAsync<LoginRequestPayload, LoginResponsePayload>(
+                new LoginRequestPayload(User.OperatorUserName, password), null, Error.PublishingUnknownLoginError, token);
+            publishServer = server;
+            publishSessionId = response.SessionId;
+            publishService = new PublishingSDKService(server, response.SessionId);
+        }
+
+        // Reports through the IWS REST API where it can report on the alert, else through the SDK listener in the
+        // operator's session (null without one).
+        public Task<IAlertReportingService> GetAlertReportingService(PublishEvent publishEvent)
+        {
+            if (publishEvent.IsReportingApiSupported())
+            {
+                return Task.FromResult<IAlertReportingService>(new APIAlertReportingService());
+            }
+            return Task.FromResult<IAlertReportingService>(publishSessionId == null ? null : new SDKAlertReportingService(publishServer, publishSessionId));
+        }
+
+        private void OnPublishSessionExpired()
+        {
+            publishService = null;
+            publishServer = null;
+            publishSessionId = null;
+        }
+
+        private IPublishingService publishService;
+        private IwsServer publishServer;
+        private string publishSessionId;
     }
 }

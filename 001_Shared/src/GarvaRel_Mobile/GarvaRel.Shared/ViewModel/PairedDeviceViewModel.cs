@@ -57,6 +57,41 @@ namespace GarvaRel.Shared.ViewModel
             }
         }
 
+        // The device picked in the BLE device list: connect to it and keep it as the organization's paired button.
+        public async Task<bool> ConnectBLEDeviceManualAsync(IBLEDevice device)
+        {
+            try
+            {
+                Logger.Info("PairedDeviceViewModel : Pairing device " + device.DeviceAddress);
+                if (await connectionManager.ConnectBLEDeviceManualAsync(device) != ConnectionStatus.Success)
+                {
+                    Logger.Warn("PairedDeviceViewModel : Device did not connect");
+                    return false;
+                }
+
+                var orgCode = OrganizationConnection.Instance.Configuration.Code;
+                var address = device.DeviceAddress;
+                var button = new PersonalAlertButton
+                {
+                    OrgCode = orgCode,
+                    DeviceName = device.DeviceName,
+                    DeviceIdentifier = address,
+                    SignalStrength = await connectionManager.GetSignalStrengthAsync(device),
+                    BatteryStrength = await connectionManager.GetBatteryStrengthAsync(device),
+                    ConnectionStatus = ConnectionState.ManualConnect.ToString()
+                };
+                await DiContainer.Default.Resolve<IDao>().Insert(button, b => b.OrgCode == orgCode && b.DeviceIdentifier == address);
+                pairedButton = button;
+                ConnectedBLEDevice = device;
+                return true;
+            }
+            catch (Exception e)
+            {
+                ErrorHandler.LoggingErrorHandler.Handle("PairedDeviceViewModel.ConnectBLEDeviceManualAsync", e);
+                return false;
+            }
+        }
+
         public async Task DisconnectBLEDeviceManualAsync()
         {
             var device = ConnectedBLEDevice;

@@ -20,7 +20,7 @@ namespace GarvaRel.Shared.ErrorManagement
                 {
                     messageStr = global::Shared.Utils.ResourceManager.GetErrorString(message);
                 }
-                return messageStr;
+                return messageStr ?? message;
             }}
         public string Title { get {
                 string titleStr = Res.errors.ResourceManager.GetString(title, Res.errors.Culture);
@@ -28,7 +28,7 @@ namespace GarvaRel.Shared.ErrorManagement
                 {
                     titleStr = global::Shared.Utils.ResourceManager.GetErrorString(title);
                 }
-                return titleStr;
+                return titleStr ?? title;
             } }
       
         public string ErrorCode { get { return DiContainer.Default.Resolve<global::Shared.Interface.IEnvironment>().PlatformCode() + errorCode; } }

@@ -58,7 +58,7 @@ namespace GarvaRel.Shared.ViewModel.PublishAlert
             {
                 var key = pdGroup.Key;
                 TargetDevicesList.Add(new Header(key));
-                TargetDevicesList.AddRange(pdGroup.Select(dg => new ListEntry(dg)));
+                TargetDevicesList.AddRange(pdGroup.Select(dg => new ListEntry(new Model.Iws.Target(dg.DeviceCommonName, dg.DeviceName, dg.DeviceCommonName, dg.Type), alertContext)));
             }
         }
 

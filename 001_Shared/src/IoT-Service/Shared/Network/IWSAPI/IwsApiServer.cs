@@ -527,7 +527,7 @@ namespace GarvaRel.Shared.Network.IWSAPI
             {
                 Logger.Verbose("Selected Org's Details Value: " + orgCode);
 
-                string url = Settings.Instance.UrlAPIVersion + string.Format("/orgs/{0}/alerts/{1}/report/alertresponsedetail?Details={2}&RecipientType=User&Fields={3}", orgCode, alertUID, responseId, userProperties);
+                string url = Settings.Instance.UrlAPIVersion + string.Format("orgs/{0}/alerts/{1}/report/alertresponsedetail?Details={2}&RecipientType=User&Fields={3}", orgCode, alertUID, responseId, userProperties);
 
                 AlertReportSummaryUsersDetails alertReportSummaryUsersDetails = new AlertReportSummaryUsersDetails();
                 alertReportSummaryUsersDetails.UserDetails = await client.GetAsync<object>(url,
