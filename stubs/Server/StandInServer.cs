@@ -1,5 +1,5 @@
-// Stands in for the GarvaRel servers the mobile client talks to; so far the PSS side of registration and the
-// connection: e-mail registration and verification, PSS discovery, device verification, configuration, event
+// Stands in for the GarvaRel servers the mobile client talks to (PSS, IWS REST API, IWS SDK listener); this file: the PSS side of
+// registration and the connection: e-mail registration and verification, PSS discovery, device verification, configuration, event
 // categories, media and logs. Listens on 127.0.0.1 only; state in memory, seeded from data.json beside it.
 using System;
 using System.Collections.Generic;

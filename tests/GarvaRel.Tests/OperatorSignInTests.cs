@@ -179,6 +179,7 @@ namespace GarvaRel.Tests
             var terminate = PlatformActions.TerminateApplication;
             PlatformActions.TerminateApplication = () => closed.TrySetResult(true);
             var home = Screen.Attach(new HomeViewModel(() => { }, (e, a) => { }, () => { }, () => { }, () => { }));
+            var dialogs = Screen.Dialogs.Count;
             try
             {
                 StandInConnectivity.Connected = false;
@@ -191,7 +192,7 @@ namespace GarvaRel.Tests
             {
                 PlatformActions.TerminateApplication = terminate;
             }
-            Assert.Single(Screen.Dialogs, d => d.Title == strings.os_security_compromised_title);
+            Assert.Single(Screen.Dialogs.Skip(dialogs), d => d.Title == strings.os_security_compromised_title);
         }
 
         // A new user whose address the organization's IWS has as an operator account, connected; the sign-in page
