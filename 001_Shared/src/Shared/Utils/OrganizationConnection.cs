@@ -35,6 +35,9 @@ namespace GarvaRel.Shared.Utils
 
         private OrganizationConfigurationPoller configurationPoller;
         private EventCategoriesPoller categoriesPoller;
+        private IPublishingService publishService;
+        private IwsServer publishServer;
+        private string publishSessionId;
 
         public static OrganizationConnection Instance { get; private set; }
 
@@ -204,9 +207,5 @@ namespace GarvaRel.Shared.Utils
             publishServer = null;
             publishSessionId = null;
         }
-
-        private IPublishingService publishService;
-        private IwsServer publishServer;
-        private string publishSessionId;
     }
 }
