@@ -108,7 +108,7 @@ namespace GarvaRel.Tests
             try
             {
                 AlertSession.OpenHome().OnPause();
-                for (var i = 0; i < 400 && Settings.Instance.EmergencyNumber == null; i++)
+                for (var i = 0; i < 400 && Settings.Instance.EmergencyNumber != number; i++)
                 {
                     await Task.Delay(25);
                 }

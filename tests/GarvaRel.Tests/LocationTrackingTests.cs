@@ -73,32 +73,23 @@ namespace GarvaRel.Tests
         [Theory]
         [InlineData(0, true)]
         [InlineData(1, false)]
-        public async Task TheUserAllowsOrDeniesSendingTheLocationWithResponsesOnce(int button, bool allowed)
+        public async Task AnOrganizationSendingTheLocationWithResponsesAsksTheUserOnce(int button, bool allowed)
         {
-            await Session.ConnectNewUserAsync();
-            var org = OrganizationConnection.Instance.Configuration;
-            org.PrevSendLocationWithResponse = false;
-            bool? chosen = null;
             var dialogs = Screen.Dialogs.Count;
             var previous = Screen.Answer;
-            Screen.Answer = dialog => button;
+            Screen.Answer = dialog => dialog.Title == Res.strings.location_access_sending_with_alert_response_title ? button : previous(dialog);
             try
             {
-                var consent = Screen.Attach(new UserConsentDialogViewModel(choice => chosen = choice));
-                await consent.ShowAsync();
-                for (var i = 0; i < 400 && chosen == null; i++)
-                {
-                    await Task.Delay(25);
-                }
-                await consent.ShowAsync();
+                await Session.ConnectNewUserAsync();
+                await OrganizationConnection.Instance.RefreshConfigurationAsync();
             }
             finally
             {
                 Screen.Answer = previous;
             }
 
-            Assert.Equal(Res.strings.location_access_sending_with_alert_response_title, Screen.Dialogs.Skip(dialogs).Single().Title);
-            Assert.Equal(allowed, chosen);
+            var org = OrganizationConnection.Instance.Configuration;
+            Assert.Single(Screen.Dialogs.Skip(dialogs), d => d.Title == Res.strings.location_access_sending_with_alert_response_title);
             Assert.Equal((allowed, true), (org.UserLocationPreference, org.PrevSendLocationWithResponse));
         }
 

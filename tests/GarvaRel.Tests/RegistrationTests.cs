@@ -186,7 +186,7 @@ namespace GarvaRel.Tests
             viewModel.HandleRegistrationResult(RegistrationResult.Successful);
 
             Assert.True(home);
-            Assert.IsType<SwitchOrganizationDialogModel>(Screen.Dialogs.Skip(dialogs).Single());
+            Assert.IsType<SwitchOrganizationDialogModel>(Screen.Dialogs.Skip(dialogs).Single(d => d.Title != strings.location_access_sending_with_alert_response_title));
             Assert.Equal("NORTH", OrganizationConnection.Instance.Configuration.Code);
             Assert.Equal(email, OrganizationConnection.Instance.Configuration.VerifiedEmail.Email);
         }

@@ -138,7 +138,8 @@ namespace GarvaRel.Tests
             }
         }
 
-        // Waits for the screen's callback; an error dialog (any but the switch confirmation) ends the wait at once.
+        // Waits for the screen's callback; an error dialog (any but the switch confirmation and the prompt a new
+        // organization's configuration brings) ends the wait at once.
         private static async Task<T> WaitAsync<T>(Task<T> task, int dialogsBefore, string what, Action poll = null)
         {
             var deadline = DateTime.UtcNow + Timeout;
@@ -147,7 +148,8 @@ namespace GarvaRel.Tests
                 bool error;
                 lock (Screen.Dialogs)
                 {
-                    error = Screen.Dialogs.Skip(dialogsBefore).Any(d => !(d is SwitchOrganizationDialogModel));
+                    error = Screen.Dialogs.Skip(dialogsBefore).Any(d => !(d is SwitchOrganizationDialogModel)
+                                                                        && d.Title != Res.strings.location_access_sending_with_alert_response_title);
                 }
                 if (error || DateTime.UtcNow > deadline)
                 {

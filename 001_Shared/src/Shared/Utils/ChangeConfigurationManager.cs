@@ -12,6 +12,7 @@ namespace GarvaRel.Shared.Utils
     {
         public const string JailbreakProtection = "jailbreakprotection";
         public const string UserAuthentication = "userauthentication";
+        public const string LocationWithResponse = "locationwithresponse";
 
         private readonly Queue<ReadChangeInConfigurationSetting> operations = new Queue<ReadChangeInConfigurationSetting>();
         private bool isExecuting;
@@ -69,6 +70,9 @@ namespace GarvaRel.Shared.Utils
                     return DiContainer.Default.Resolve<IJailbreakIntimationUi>().ShowAsync();
                 case UserAuthentication:
                     return DiContainer.Default.Resolve<IUserAuthenticationIntimationUi>().ShowDialogAsync();
+                case LocationWithResponse:
+                    OrganizationConnection.Instance.IsDialogOnOrgConfigChangeShowingForLocWithResponse = true;
+                    return DiContainer.Default.Resolve<ISendLocationWithResponseUi>().ShowAsync();
                 default:
                     Logger.Warn("Unknown configuration change request: " + operation.RequestType);
                     return Task.CompletedTask;

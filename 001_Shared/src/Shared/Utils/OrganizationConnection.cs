@@ -138,8 +138,12 @@ namespace GarvaRel.Shared.Utils
             if (organization.PrevUserAuthMethod != organization.UserAuthMethod)
             {
                 ChangeConfigurationManager.Instance.QueueOperation(new ViewModel.ReadChangeInConfigurationSetting { RequestType = ChangeConfigurationManager.UserAuthentication });
-                ChangeConfigurationManager.Instance.ExecuteNextOperation();
             }
+            if (organization.PrevSendLocationWithResponse != organization.ShouldSendLocationWithResponse)
+            {
+                ChangeConfigurationManager.Instance.QueueOperation(new ViewModel.ReadChangeInConfigurationSetting { RequestType = ChangeConfigurationManager.LocationWithResponse });
+            }
+            ChangeConfigurationManager.Instance.ExecuteNextOperation();
         }
 
         public Task RefreshConfigurationAsync()
