@@ -36,6 +36,8 @@ namespace GarvaRel.Tests
             var finish = started.ScheduledFinishTime;
             popup.ToggleTracking();
             var shown = await AlertSession.WaitForAsync(home, list => list.OfType<TrackingEvent>().Count() == 2 ? list.OfType<TrackingEvent>().ToList() : null);
+            // The last position is posted as tracking stops, while the stop event reaches the list.
+            await WaitUntil(() => App.Server.TrackedPositions.Count(p => p.UserId == userId) >= 2);
             popup.OnDissapear();
             home.OnPause();
 
