@@ -86,14 +86,7 @@ namespace GarvaRel.Tests
         {
             var email = Session.NewEmail();
             App.Server.AddIwsAccount("GARVA", email);
-            if (!LauncherViewModel.IsInitialized)
-            {
-                await Session.LaunchAsync();
-            }
-            await OrganizationConnection.DisconnectAsync();
-            await Session.SendVerificationMailAsync(email);
-            await Session.OpenVerificationLinkAsync(email);
-            await Session.VerifyAndRegisterAsync(email);
+            await Session.ConnectNewUserAsync("GARVA", email);
             var opened = new List<string>();
             var menu = CreateMenu(opened);
 

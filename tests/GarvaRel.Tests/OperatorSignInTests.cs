@@ -199,17 +199,9 @@ namespace GarvaRel.Tests
         // is answered with the account's user name.
         private static async Task<IwsAccount> ConnectOperatorAsync(string orgCode = "GARVA")
         {
-            App.Start();
-            if (!LauncherViewModel.IsInitialized)
-            {
-                await Session.LaunchAsync();
-            }
-            await OrganizationConnection.DisconnectAsync();
             var email = Session.NewEmail(orgCode);
             var account = App.Server.AddIwsAccount(orgCode, email, "op-" + email.Substring(0, email.IndexOf('@')));
-            await Session.SendVerificationMailAsync(email);
-            await Session.OpenVerificationLinkAsync(email);
-            await Session.VerifyAndRegisterAsync(email);
+            await Session.ConnectNewUserAsync(orgCode, email);
             Assert.True(OrganizationConnection.Instance.User.IsOperator);
             StandInEnvironment.OAuthUsername = account.Username;
             return account;

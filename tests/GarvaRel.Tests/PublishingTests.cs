@@ -182,10 +182,7 @@ namespace GarvaRel.Tests
             var email = Session.NewEmail(orgCode);
             var account = App.Server.AddIwsAccount(orgCode, email);
             account.Password = password;
-            await OrganizationConnection.DisconnectAsync();
-            await Session.SendVerificationMailAsync(email);
-            await Session.OpenVerificationLinkAsync(email);
-            await Session.VerifyAndRegisterAsync(email);
+            await Session.ConnectNewUserAsync(orgCode, email);
             Assert.True(OrganizationConnection.Instance.User.IsOperator);
             return (OrganizationConnection.Instance.Configuration, account);
         }

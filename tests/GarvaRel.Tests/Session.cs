@@ -30,7 +30,7 @@ namespace GarvaRel.Tests
 
         // A new user registers by e-mail (first-time registration, then verification); the mapped domain picks the
         // organization. Leaves the app connected to it (OrganizationConnection.Instance) and returns it.
-        public static async Task<Organization> ConnectNewUserAsync(string orgCode = "GARVA")
+        public static async Task<Organization> ConnectNewUserAsync(string orgCode = "GARVA", string email = null)
         {
             App.Start();
             if (!LauncherViewModel.IsInitialized)
@@ -38,7 +38,7 @@ namespace GarvaRel.Tests
                 await LaunchAsync();
             }
             await OrganizationConnection.DisconnectAsync();
-            var email = NewEmail(orgCode);
+            email = email ?? NewEmail(orgCode);
             await SendVerificationMailAsync(email);
             await OpenVerificationLinkAsync(email);
             await VerifyAndRegisterAsync(email);

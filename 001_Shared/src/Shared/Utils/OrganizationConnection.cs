@@ -151,9 +151,10 @@ namespace GarvaRel.Shared.Utils
             return configurationPoller.RefreshAsync();
         }
 
+        // A new configuration carries a new IWS access token.
         public Task RefreshConfigurationForAccessTokenAsync()
         {
-            return configurationPoller.RefreshAsync();
+            return RefreshConfigurationAsync();
         }
 
         public Task RefreshCategoriesAsync()
