@@ -39,10 +39,6 @@ namespace GarvaRel.Tests
         {
             var org = await Session.ConnectNewUserAsync();
             var connection = OrganizationConnection.Instance;
-            // The first configuration poll of a new registration comes at a random time and may replace the
-            // configuration while the categories set the flag (the two pollers don't share a lock): poll it now.
-            await connection.RefreshConfigurationAsync();
-            await connection.RefreshCategoriesAsync();
             Assert.True(connection.Configuration.IsCheckoutFeatureSupported);
             var checkout = App.Server.FindOrganizationByCode("GARVA").EventCategories.Single(c => c.Type == "Checkout");
             App.Server.ChangeOrganization("GARVA", o => o.EventCategories.Remove(checkout));

@@ -103,7 +103,7 @@ namespace GarvaRel.Shared.Network
 			DiContainer.Default.Resolve<IAppShortcut>().CreateAppShortcuts();
 		}
 
-		private static AsyncLock locker = new AsyncLock();
+		private static AsyncLock locker = PollerLock.Instance;
 
 		protected async Task PollAsync()
 		{
