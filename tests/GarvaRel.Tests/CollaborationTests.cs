@@ -43,9 +43,13 @@ namespace GarvaRel.Tests
 
             // The collaboration page opens and reports its endpoint and registration ids.
             var (collaboration, _) = await InitAsync();
+            Assert.False(connection.IsCollabInitCompleted);
             await collaboration.UpdateEndPointIdForCollabUserAsync("endpoint-1");
             await collaboration.UpdateRegIdForCollabUserAsync("registration-1");
             Assert.False(connection.IsCollaborationAutoEnrolmentStarted);
+            var added = false;
+            Screen.Attach(new SwitchOrganizationViewModel(() => added = true)).AddOrganizationPressed();
+            Assert.True(added);
             var stored = await new CollaborationAPIService().GetCollaborationUserAttributeFromDBAsync(connection.Configuration.Code);
             Assert.Equal(("endpoint-1", "registration-1"), (stored.EndPointID, stored.RegID));
 
@@ -93,8 +97,11 @@ namespace GarvaRel.Tests
                 StandInConnectivity.Connected = true;
             }
 
+            Assert.True(OrganizationConnection.Instance.IsCollabInitCompleted);
+
             await Session.ConnectNewUserAsync("NORTH");
             Assert.Equal(Error.CollaborationLoadError, (await InitAsync()).Result);
+            Assert.True(OrganizationConnection.Instance.IsCollabInitCompleted);
         }
 
         // The collaboration screen: its view model initialises when the screen opens.

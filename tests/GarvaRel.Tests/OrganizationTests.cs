@@ -135,6 +135,8 @@ namespace GarvaRel.Tests
             info.LoadDataForOrganization(north);
             await info.DeleteConfirmed();
             Assert.Null(await dao.Find<VerifiedEmail>(garva.VerifiedEmailId));
+            await pager.DeleteConfirmed(); // north was the last of the list: the pager moves to the new last one, if any
+            Assert.Equal((await dao.LoadAll<Organization>()).Count - 1, pager.position);
         }
 
         [Fact]

@@ -183,7 +183,12 @@ namespace GarvaRel.Tests
             await Session.OpenVerificationLinkAsync(email);
             var dialogs = Screen.Dialogs.Count;
             await Session.VerifyAndRegisterAsync(email);
-            viewModel.HandleRegistrationResult(RegistrationResult.Successful);
+            foreach (var stays in new[] { RegistrationResult.Cancelled, RegistrationResult.Error, RegistrationResult.VerifiedButNotRegistered })
+            {
+                Assert.Empty(Shown(() => viewModel.HandleRegistrationResult(stays)));
+            }
+            Assert.False(home);
+            viewModel.HandleRegistrationResult(RegistrationResult.Finished);
 
             Assert.True(home);
             Assert.IsType<SwitchOrganizationDialogModel>(Screen.Dialogs.Skip(dialogs).Single(d => d.Title != strings.location_access_sending_with_alert_response_title));

@@ -173,12 +173,12 @@ namespace GarvaRel.Shared.ViewModel
         {
             switch (result)
             {
-                case RegistrationResult.Successful:
+                case RegistrationResult.Finished:
                     openHome();
                     break;
-                case RegistrationResult.ExternalAuthenticationRequired:
-                case RegistrationResult.LightCredentialRequired:
-                case RegistrationResult.UserEmailRequired:
+                case RegistrationResult.Cancelled:
+                case RegistrationResult.Error:
+                case RegistrationResult.VerifiedButNotRegistered:
                     break;
                 default:
                     Logger.Error("Unknown registration result value - " + result.ToString());

@@ -58,6 +58,11 @@ namespace GarvaRel.Shared.ViewModel
         public async Task DeleteConfirmed()
         {
             await LoadOrgList();
+            position = Math.Min(position, Organizations.Length - 1);
+            if (position < 0)
+            {
+                return;
+            }
             RefreshData();
             RefreshView.Invoke();
         }

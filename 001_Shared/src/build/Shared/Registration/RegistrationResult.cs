@@ -6,10 +6,6 @@ namespace GarvaRel.Shared.Registration
         Cancelled,
         Error,
         VerifiedButNotRegistered,
-        Unknown,
-        Successful,
-        ExternalAuthenticationRequired,
-        LightCredentialRequired,
-        UserEmailRequired
+        Unknown
     }
 }

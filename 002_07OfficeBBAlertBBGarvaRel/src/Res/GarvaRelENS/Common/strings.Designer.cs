@@ -435,7 +435,7 @@ namespace Res {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Collaboration is ready to use..
+        ///   Looks up a localized string similar to Collaboration is being set up. Please try again when it is done..
         /// </summary>
         public static string collaboration_init_completed {
             get {

@@ -25,7 +25,7 @@ namespace GarvaRel.Shared.ViewModel.Collaboration
         public CollaborationViewModel(Action onSuccessHandler, Action<Error> onErrorHandler)
         {
             OnSuccessHandler = onSuccessHandler;
-            OnErrorHandler = onErrorHandler;
+            OnErrorHandler = error => { IsCollabInitCompleted = true; onErrorHandler?.Invoke(error); };
             CollabAPIService = new CollaborationAPIService();
         }
 
@@ -290,6 +290,7 @@ namespace GarvaRel.Shared.ViewModel.Collaboration
             await CollabAPIService.UpdateRegIdForCollabUserAsync(regID);
             OrganizationConnection.Instance.IsCollaborationAutoEnrolmentStarted = false;
             IsCollabSuccessfullyIntialized = true;
+            IsCollabInitCompleted = true;
         }
 
         public async Task DeleteCollaborationDetailsFromDBAsync()
