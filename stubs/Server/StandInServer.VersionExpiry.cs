@@ -1,8 +1,9 @@
-// The PSS's app version check: every api request from an app version that data.json names in "AppVersions" is
-// answered with ApplicationWillExpire, or ApplicationExpired once the day has come, and the day (yyyy-MM-dd) as the
-// status message, in place of the request's own answer.
+// The PSS's app version check for every api request from an app version that data.json names in "AppVersions":
+// before the day, the request's own answer with ApplicationWillExpire in place of its Ok status; from the day on,
+// ApplicationExpired in place of the answer. Either carries the day (yyyy-MM-dd) as the status message.
 using System;
 using System.Globalization;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,6 +13,9 @@ namespace GarvaRel.Stubs.Server
     public static partial class StandInServer
     {
         private const string AppProduct = "GarvaRel/";
+
+        // The day the requesting app version expires, while its request is answered before that day.
+        private static readonly AsyncLocal<string> willExpireOn = new AsyncLocal<string>();
 
         private static void UseVersionExpiry(WebApplication app)
         {
@@ -25,8 +29,14 @@ namespace GarvaRel.Stubs.Server
                     await next();
                     return;
                 }
-                var status = expiry.Value <= DateTime.UtcNow ? "ApplicationExpired" : "ApplicationWillExpire";
-                await context.Response.WriteAsJsonAsync(MakeEnvelope(status, expiry.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)));
+                var day = expiry.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                if (expiry.Value <= DateTime.UtcNow)
+                {
+                    await context.Response.WriteAsJsonAsync(MakeEnvelope("ApplicationExpired", day));
+                    return;
+                }
+                willExpireOn.Value = day;
+                await next();
             });
         }
 

@@ -352,6 +352,10 @@ namespace GarvaRel.Stubs.Server
 
         private static Envelope MakeEnvelope(string status, string message, object result = null)
         {
+            if (status == "Ok" && willExpireOn.Value != null)
+            {
+                (status, message) = ("ApplicationWillExpire", willExpireOn.Value);
+            }
             return new Envelope { StatusCode = status, StatusCodeString = status, StatusMessage = message, Result = result };
         }
 

@@ -30,18 +30,22 @@ namespace GarvaRel.Tests
             home.StopListeningToVersionExpiery();
         }
 
-        // Any GET to the PSS carries the server's verdict on the app version; here the configuration poll.
+        // Any GET to the PSS carries the server's verdict on the app version; here the configuration poll, answered
+        // until the version has expired and refused from then on.
         private static async Task<List<IDialogModel>> PollAsync(string expectedTitle = null)
         {
             int before;
             lock (Screen.Dialogs) before = Screen.Dialogs.Count;
+            var refused = Error.Ok;
             try
             {
                 await OrganizationConnection.Instance.RefreshConfigurationAsync();
             }
-            catch (RemoteReturnedNotOkException e) when (e.Error == Error.ApplicationWillExpire || e.Error == Error.ApplicationExpired)
+            catch (RemoteReturnedNotOkException e)
             {
+                refused = e.Error;
             }
+            Assert.Equal(expectedTitle == strings.version_expired_title ? Error.ApplicationExpired : Error.Ok, refused);
             var deadline = DateTime.UtcNow.AddSeconds(expectedTitle == null ? 0.5 : 30);
             while (true)
             {
@@ -81,7 +85,7 @@ namespace GarvaRel.Tests
         {
             return WithExpiryAsync(async () =>
             {
-                var home = OpenHome();
+                var home = AlertSession.OpenHome();
                 var outside = new List<string>();
                 PlatformActions.OpenStore = () => outside.Add("store");
                 PlatformActions.TerminateApplication = () => outside.Add("closed");
@@ -98,6 +102,9 @@ namespace GarvaRel.Tests
 
                 // Reminded later: not again today.
                 Assert.DoesNotContain((await PollAsync()), d => d.Title == strings.expiration_alert_title);
+
+                // Until the day, the version keeps working: its alerts arrive.
+                await AlertSession.WaitForAlertAsync(home, AlertSession.Publish("Before the day").Title);
 
                 // Expired: upgrade is the only way on, whatever the reminder; closing the dialog closes the app.
                 App.Server.SetVersionExpiry(Version, DateTime.UtcNow.Date.AddDays(-1));

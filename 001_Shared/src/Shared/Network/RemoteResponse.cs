@@ -11,7 +11,7 @@ namespace GarvaRel.Shared.Network
 
         public bool IsOkResponse()
         {
-            return StatusCode == Error.Ok;
+            return StatusCode == Error.Ok || StatusCode == Error.ApplicationWillExpire;
         }
     }
 }
