@@ -9,7 +9,8 @@ namespace GarvaRel.Stubs.Platform
 {
     public static class Screen
     {
-        // Button index the next dialogs answer with (0 = first button); a run may change it.
+        // Button index the next dialogs answer with; a run may change it. The project's two-button dialogs list their
+        // buttons as [negative, positive] and read 0 as the positive one (OK, Allow, Retry, Switch).
         public static Func<IDialogModel, int> Answer { get; set; } = dialog => 0;
 
         public static List<IDialogModel> Dialogs { get; } = new List<IDialogModel>();

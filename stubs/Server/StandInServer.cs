@@ -60,6 +60,7 @@ namespace GarvaRel.Stubs.Server
             MapPublishing(app);
             MapAccountability(app);
             MapEvents(app.MapGroup("api").AddEndpointFilter((c, n) => Authorize(c, n, StatusCodes.Status200OK)));
+            MapConsole(app.MapGroup("console"));
             app.MapFallback(context =>
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;

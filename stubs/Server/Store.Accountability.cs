@@ -1,6 +1,6 @@
 // The stand-in's personnel accountability: the organizations' accountability events of data.json, each published as the
 // server starts as two alerts, one to its responders (target "usr", a response option for each status a responder may
-// choose) and one to its accountability officers (target "opr"); and the status history of each user the event affects:
+// choose) and one to its accountability officers (target "opr"), then its reminders to the responders; and the status history of each user the event affects:
 // the statuses of data.json, the responders' replies to the event's alert and the officers' updates.
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,8 @@ namespace GarvaRel.Stubs.Server
         // The accountability officers: IWS user names or e-mail addresses.
         public List<string> Officers { get; set; } = new List<string>();
         public int DurationMinutes { get; set; } = 10080;
+        // The texts of the reminders sent to the responders after the event's alert, each as an alert of its own.
+        public List<string> Reminders { get; set; } = new List<string>();
         // data.json: statuses set before the server started; then every status set, oldest first.
         public List<StatusRecord> History { get; set; } = new List<StatusRecord>();
 
@@ -94,6 +96,15 @@ namespace GarvaRel.Stubs.Server
                     var publisher = org.IwsAccounts.FirstOrDefault(a => string.Equals(a.Username, ev.PublishedBy, StringComparison.OrdinalIgnoreCase));
                     ev.ResponderAlert = AddAlert(AccountabilityAlert(org, ev, "usr", publisher, ev.To));
                     ev.OfficerAlert = AddAlert(AccountabilityAlert(org, ev, "opr", publisher, ev.Officers.Select(o => OfficerAddress(org, o))));
+                    foreach (var text in ev.Reminders)
+                    {
+                        var reminder = AccountabilityAlert(org, ev, "usr", publisher, ev.To);
+                        reminder.Body = reminder.PaEventInfo.Description = text;
+                        reminder.PaEventInfo.AlertType = "Reminder";
+                        reminder.Start = ev.ResponderAlert.Start.AddSeconds(1);
+                        reminder.PaEventInfo.EventTime = reminder.Start.ToUnixTimeSeconds();
+                        AddAlert(reminder);
+                    }
                     foreach (var record in ev.History)
                     {
                         record.Time = ev.ResponderAlert.Start;

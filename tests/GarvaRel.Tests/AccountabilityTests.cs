@@ -70,6 +70,7 @@ namespace GarvaRel.Tests
             var (replied, paEvent) = await ReplyAsync("I am safe");
             Assert.Equal(strings.update_status, replied.ReplyButtonText);
             Assert.True(paEvent.HasReplied);
+            Assert.Equal(string.Format(strings.related_messages_format, 2), replied.RelatedMessages); // the event and its reminder
 
             await OrganizationConnection.DisconnectAsync();
             await OrganizationConnection.ConnectAsync(officerOrg);

@@ -70,11 +70,11 @@ namespace GarvaRel.Tests
             Assert.Equal(new[] { "organization", "paired device", "my profile", "subscriptions", "faq", "about",
                                  "http://legal.example/solution-license-agreement.html" }, opened);
             var mail = Assert.Single(feedback);
-            Assert.Equal(org.DebugEmailAddress, mail.Recipient);
+            Assert.Equal("mobile-support@garvarel.test", mail.Recipient);
             Assert.Equal(strings.send_feedback_subject, mail.Title);
             Assert.Null(mail.Path);
             Assert.Equal(org.DebugEmailAddress, log.Recipient);
-            Assert.EndsWith(Settings.Instance.VersionAndBuild, log.Title);
+            Assert.Equal($"Admin log {strings.version}: {Settings.Instance.VersionAndBuild}", log.Title);
             Assert.Equal(strings.admin_log_email_message, log.Body);
             // The log file is named after the user and the organization, and holds the app's log.
             Assert.Equal($"AdminLog_{OrganizationConnection.Instance.User.UserId}_{org.VpsId}.txt", Path.GetFileName(log.Path));

@@ -222,7 +222,7 @@ namespace GarvaRel.Shared.ViewModel
                 async () =>
                 {
                     string path = await FileLogger.SaveLogInPath();
-                    sendAdminLogAction(GarvaRel.Shared.Utils.OrganizationConnection.Instance.Configuration.DebugEmailAddress, Res.strings.admin_log_email_subject + " " + Res.strings.version + ": " + GarvaRel.Shared.Utils.Settings.Instance.VersionAndBuild,
+                    sendAdminLogAction(GarvaRel.Shared.Utils.OrganizationConnection.Instance.Configuration.DebugEmailAddress, Res.strings.admin_log_email_subject + Res.strings.version + ": " + GarvaRel.Shared.Utils.Settings.Instance.VersionAndBuild,
                     Res.strings.admin_log_email_message, path);
                 }, Res.accessibility.menu_send_admin_log_auto));
 
