@@ -41,20 +41,19 @@ namespace GarvaRel.Shared.Model
                 {
                     var location = await GetLocationPodAsync(locationRequest);
                     await sendAction(location);
+                    alert.IsSendingResponse = false;
                     tcs.TrySetResult(1);
                 }
                 catch (OperationCanceledException)
                 {
+                    alert.IsSendingResponse = false;
                     tcs.TrySetCanceled();
                 }
                 catch (Exception e)
                 {
+                    alert.IsSendingResponse = false;
                     if (!tcs.TrySetException(e))
                         ErrorHandler.LoggingErrorHandler.Handle(e);
-                }
-                finally
-                {
-                    alert.IsSendingResponse = false;
                 }
             });
 
