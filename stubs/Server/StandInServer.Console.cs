@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Options;
 
 namespace GarvaRel.Stubs.Server
 {
@@ -15,14 +16,14 @@ namespace GarvaRel.Stubs.Server
         {
             // The body is merged into the organization's Settings (as data.json writes them), e.g.
             // {"OtherSettings":{"Auth":"CAC"}}; answers the settings as they now are.
-            console.MapPost("organizations/{code}/settings", async (HttpContext context, string code, Store store) =>
+            console.MapPost("organizations/{code}/settings", async (HttpContext context, string code, Store store, IOptions<Microsoft.AspNetCore.Http.Json.JsonOptions> json) =>
             {
                 var edit = await ReadBody<JsonObject>(context);
                 if (store.FindOrganizationByCode(code) == null || edit == null)
                 {
                     return Fail("NotFound", "No organization " + code + ", or no settings in the body.", StatusCodes.Status404NotFound);
                 }
-                var options = ConfigureJson(new JsonSerializerOptions(JsonSerializerDefaults.Web));
+                var options = json.Value.SerializerOptions;
                 RemoteSettings settings = null;
                 store.ChangeOrganization(code, org =>
                 {

@@ -1,7 +1,8 @@
 // The stand-in's personnel accountability: the organizations' accountability events of data.json, each published as the
 // server starts as two alerts, one to its responders (target "usr", a response option for each status a responder may
-// choose) and one to its accountability officers (target "opr"), then its reminders to the responders; and the status history of each user the event affects:
-// the statuses of data.json, the responders' replies to the event's alert and the officers' updates.
+// choose) and one to its accountability officers (target "opr"), then its reminders to the responders; and the status
+// history of each user the event affects: the statuses of data.json, the responders' replies to the event's alert and the
+// officers' updates.
 using System;
 using System.Collections.Generic;
 using System.Linq;
