@@ -53,6 +53,7 @@ namespace GarvaRel.Shared.ViewModel
         public void UpdateEvent(IEvent ev)
         {
             this.ev = ev as TrackingEvent;
+            this.trackingEvent = ev as TrackingEvent;
         }
     }
 }
