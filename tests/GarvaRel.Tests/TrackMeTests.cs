@@ -78,6 +78,23 @@ namespace GarvaRel.Tests
             Assert.Empty(OrganizationConnection.Instance.Events.All.OfType<TrackingEvent>());
         }
 
+        [Fact]
+        public async Task ThePopupOpensWhenTheOrganizationsIntervalIsNotAListedDuration()
+        {
+            await Session.ConnectNewUserAsync();
+            App.Server.ChangeOrganization("GARVA", o => o.Settings.TrackerDefaultSecInterval = 420);
+            try
+            {
+                await OrganizationConnection.Instance.RefreshConfigurationAsync();
+                Assert.Equal(10, new TrackingPopupViewModel().SelectedDuration);
+            }
+            finally
+            {
+                App.Server.ChangeOrganization("GARVA", o => o.Settings.TrackerDefaultSecInterval = 60);
+                await OrganizationConnection.Instance.RefreshConfigurationAsync();
+            }
+        }
+
         private static async Task WaitUntil(Func<bool> condition)
         {
             for (var i = 0; i < 400 && !condition(); i++)

@@ -15,14 +15,14 @@ namespace GarvaRel.Shared.ViewModel
         readonly static int[] DefaultDurations = new[] { 5, 10, 15, 20, 25, 30, 45, 60, 90, 120, 180, 240, 300, 360, 420, 480, 540, 600, 660, 720, int.MaxValue};
         const int InfiniteDuration = int.MaxValue;
 
-        //Minimial Index Duration is the index of the larger of the tracking interval value from the server and the
-        //first element in the duration array.
+        //Minimial Index Duration is the index of the first duration not smaller than the larger of the tracking
+        //interval value from the server and the first element in the duration array.
         public int MinIndexDuration { get; private set; }
 
         void InitializeDurationArry()
         {
             var MinIndexDurationinMins = Math.Max((int)TimeSpan.FromSeconds(OrganizationConnection.Instance.Configuration.TrackingInterval).TotalMinutes, DefaultDurations.First());
-            MinIndexDuration = Array.IndexOf(DefaultDurations, MinIndexDurationinMins);
+            MinIndexDuration = Array.FindIndex(DefaultDurations, d => d >= MinIndexDurationinMins);
 
             durations = new int[DefaultDurations.Count() - MinIndexDuration];
 
