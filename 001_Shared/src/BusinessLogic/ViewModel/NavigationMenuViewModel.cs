@@ -188,7 +188,7 @@ namespace GarvaRel.Shared.ViewModel
             }
 
             //subscriptions
-            if (IsMyProfileEnabled)
+            if (IsMyProfileEnabled && openSubscriptionsAction != null)
             {
                 entries.Add(new MenuEntry(Res.strings.subscriptions,
                     () =>
