@@ -15,7 +15,7 @@ namespace GarvaRel.Shared.ViewModel
 {
     public class PresentMediaViewModel : ViewModel
     {
-        private readonly CancellationTokenSource token;
+        private CancellationTokenSource token;
         public static Dictionary<string, MediaInfo.MediaStatus> downloadableMediaDictionary = new Dictionary<string, MediaInfo.MediaStatus>();
         private Action<bool> UpdateUIAction;
         private Action InitializeDownloading;
@@ -101,6 +101,7 @@ namespace GarvaRel.Shared.ViewModel
         public void CancelDownloadMedia()
         {
             token.Cancel();
+            token = new CancellationTokenSource();
         }
         #endregion
         #region Alert Attachment 
@@ -177,6 +178,10 @@ namespace GarvaRel.Shared.ViewModel
                     MediaMimeType = alertAttachmentFile.MainMimeType;
                     var status = await CopyFileAsync(alertAttachmentFile.MainMediaFullFileName, fileName);
                     await HandleFileCopyStatusAsync(remoteId, mediaId, fileName, status);
+                }
+                else
+                {
+                    await ShowErrorMessageAsync(remoteId, mediaId, fileName);
                 }
             }
             catch (OperationCanceledException)
