@@ -128,7 +128,8 @@ namespace GarvaRel.Shared.ViewModel
         public async void ContinuePressed(string email)
         {
             Logger.Verbose(new LoggerParams().WithMessage("Register Additional Organization"));
-            VerifiedEmail emailWithOrg = await FindVerifiedEmail(email.TrimStart());
+            email = email.Trim().ToLower();
+            VerifiedEmail emailWithOrg = await FindVerifiedEmail(email);
             if (emailWithOrg == null)
             {
                 SendEmailAndOpenVerify(email);
