@@ -148,6 +148,16 @@ namespace GarvaRel.Tests
             {
                 App.Server.ChangeOrganization("GARVA", o => o.EventCategories.Remove(category));
             }
+            // Offline, the refresh still ends, so the screen stops waiting.
+            StandInConnectivity.Connected = false;
+            try
+            {
+                await AlertSession.WaitForCallbackAsync<bool>(done => selection.RefreshCategories(() => done(true)), "the offline refresh");
+            }
+            finally
+            {
+                StandInConnectivity.Connected = true;
+            }
 
             Assert.False(selection.IsRefreshing);
             Assert.Equal("Blocked exit", selection.EventCategories.First().Title);

@@ -25,7 +25,14 @@ namespace GarvaRel.Shared.ViewModel
         {
             Task.Run(async () =>
             {
-                await OrganizationConnection.Instance.RefreshCategoriesAsync();
+                try
+                {
+                    await OrganizationConnection.Instance.RefreshCategoriesAsync();
+                }
+                catch (Exception ex)
+                {
+                    ErrorHandler.Handle(ex, Error.MobileNotifierGenericAlertsFetch);
+                }
                 onFinish();
             });
         }
