@@ -74,7 +74,7 @@ namespace GarvaRel.Shared.Services.Reporting
 
             if (alertSummary != null && alertSummary.IsResponseSuccess())
             {
-                GarvaRel.Shared.Model.Reporting.Recipient recipient = alertSummary.Result?.Recipient?.ToList().Where(x => x.RecipientType == "USER").ToList().FirstOrDefault();
+                GarvaRel.Shared.Model.Reporting.Recipient recipient = alertSummary.Result?.Recipient?.ToList().Where(x => x.RecipientType == "USER").ToList().FirstOrDefault() ?? new GarvaRel.Shared.Model.Reporting.Recipient();
 
                 DeliverySummary deliverySummary = new DeliverySummary()
                 {
