@@ -20,14 +20,14 @@ namespace GarvaRel.Shared.Utils
         {
             source = new TaskCompletionSource<TInstance>();
             futureInstance = source.Task;
-            token.Register(source.SetCanceled);
+            token.Register(() => source.TrySetCanceled());
         }
 
         public bool IsReady => futureInstance.IsCompleted;
 
         public void SetInstance(TInstance instance)
         {
-            source.SetResult(instance);
+            source.TrySetResult(instance);
         }
     }
 }
