@@ -17,6 +17,10 @@ namespace GarvaRel.Shared.ViewModel.DialogViewModels
 
         public async Task ShowAsync()
         {
+            if (OrganizationConnection.Instance == null)
+            {
+                return;
+            }
             if (!OrganizationConnection.Instance.Configuration.ShouldSendLocationWithResponse)
             {
                 if (OrganizationConnection.Instance.Configuration.PrevSendLocationWithResponse)
