@@ -214,7 +214,7 @@ namespace GarvaRel.Shared.Network.IWSAPI
                      "");
 
                 var UserList = new List<AOUser>();
-                if (selectedCommonName.Equals(strings.all, StringComparison.InvariantCultureIgnoreCase))
+                if (selectedCommonName == null || selectedCommonName.Equals(strings.all, StringComparison.InvariantCultureIgnoreCase))
                     UserList = APIEventUsersList.UserList.ToList();
                 else
                     UserList = APIEventUsersList.UserList.Where(u => u.EventUserStatus.CommonName.Equals(tempName)).ToList();
@@ -632,7 +632,15 @@ namespace GarvaRel.Shared.Network.IWSAPI
             RemoteIWSAPIResponse<List<RemoteHierarchyNode>> pkgdResponse = new RemoteIWSAPIResponse<List<RemoteHierarchyNode>>();
 
             if (tempDistributionList.Count == 0)
-                await GetDistributionListsUsingAPIAsync(orgCode);
+            {
+                var listResponse = await GetDistributionListsUsingAPIAsync(orgCode);
+                if (!listResponse.IsResponseSuccess())
+                {
+                    pkgdResponse.IWSAPIError = listResponse.IWSAPIError;
+                    pkgdResponse.ErrorStatusCode = listResponse.ErrorStatusCode;
+                    return pkgdResponse;
+                }
+            }
 
             pkgdResponse.Result = PublishingAPIMapper.MapToDistributionListHierarchyList(tempDistributionList.ToArray());
             pkgdResponse.ErrorStatusCode = Error.IWSAPIResponseSuccess;
