@@ -67,7 +67,7 @@ namespace GarvaRel.Shared.Network
 
 		public void CreateRestClient(string pssUrl = "", NameValueCollection headers = null)
 		{
-			string garvarelServerUrl = "";
+			garvarelServerUrl = "";
 
 			if (!string.IsNullOrEmpty(pssUrl))
 			{
