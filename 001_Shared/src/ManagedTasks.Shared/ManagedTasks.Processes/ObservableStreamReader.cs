@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -11,7 +12,7 @@ namespace ManagedTasks.Processes
     {
         public static IObservable<string> ToObservableLines(this StreamReader streamReader)
         {
-            return new ObservableStreamReader(streamReader).Subject.AsObservable();
+            return streamReader.ToEnumerable().ToObservable(TaskPoolScheduler.Default).Publish().RefCount();
         }
 
         public static System.Collections.Generic.IEnumerable<string> ToEnumerable(this StreamReader reader)
