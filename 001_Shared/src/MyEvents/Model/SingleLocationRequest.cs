@@ -27,7 +27,7 @@ namespace GarvaRel.Shared.Model
             {
                 geolocator.DesiredAccuracy = desiredAccuracy;
             }
-            AcquirePosition(timeout, token);
+            AcquirePosition(timeout, cancelSource.Token);
 
             if (environment.PlatformName().Equals("Android"))
             {
