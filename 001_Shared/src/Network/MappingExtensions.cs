@@ -125,7 +125,8 @@ namespace GarvaRel.Shared.Network
         {
             alert.RemoteId = remoteTaskDeliveryInfo.DeliveryTaskId;
             /// Start value is set in CreateAlert()
-            alert.End = remoteAlert.EndDate.SecToDateTime();
+            if (!(alert is PersonnelAccountabilityEvent))
+                alert.End = remoteAlert.EndDate.SecToDateTime();
             alert.Status = AlertStatus.Parse(remoteTaskDeliveryInfo.Status);
             alert.MessageId = remoteAlert.AlertMessageId;
             alert.ExternalDeviceId = remoteTaskDeliveryInfo.ExternalDeviceId;
