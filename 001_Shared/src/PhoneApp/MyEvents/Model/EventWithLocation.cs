@@ -37,7 +37,7 @@ namespace GarvaRel.Shared.Model
 
         public override void BeforeInsert(ISQLiteConnectionWrapper db)
         {
-            base.AfterInsert(db);
+            base.BeforeInsert(db);
             DeleteAssociations(db);
             if (Location == null)
             {
