@@ -133,7 +133,7 @@ namespace GarvaRel.Shared.Registration
         {
             CheckOnEmail verifyEmailResponse = null;
 
-            while (verifyEmailResponse == null)
+            while (verifyEmailResponse == null || String.IsNullOrEmpty(verifyEmailResponse.SignedAccessKey))
             {
                 try
                 {
