@@ -54,7 +54,7 @@ namespace GarvaRel.Shared.FileManager
 			bool isFileCopied = false;
 			if(response is HttpResponseMessage)
 			{
-				using (System.IO.FileStream writer = System.IO.File.OpenWrite(filePath))
+				using (System.IO.FileStream writer = System.IO.File.Create(filePath))
 				{
 					await (response as HttpResponseMessage).Content.CopyToAsync(writer);
 					isFileCopied = true;
