@@ -31,11 +31,11 @@ namespace GarvaRel.Shared.Model
                 var trackingOther = other as TrackingEvent;
                 if (trackingOther != null)
                 {
-                    if (this.TrackingEventType == TrackingEventType.TrackingStopped)
+                    if (this.TrackingEventType == TrackingEventType.TrackingStopped && trackingOther.TrackingEventType != TrackingEventType.TrackingStopped)
                     {
                         result = -1;
                     }
-                    else if (trackingOther.TrackingEventType == TrackingEventType.TrackingStopped)
+                    else if (trackingOther.TrackingEventType == TrackingEventType.TrackingStopped && this.TrackingEventType != TrackingEventType.TrackingStopped)
                     {
                         result = 1;
                     }
