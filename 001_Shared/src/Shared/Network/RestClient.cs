@@ -169,6 +169,7 @@ namespace GarvaRel.Shared.Network
                     var newRequest = Clone(request, response, newUri);
                     CreateHttpClient(EnsureEndsWithSlash(newRegionalPssUrl), headers);
                     response = await client.SendAsync(newRequest, token);
+                    StatusCode = response.StatusCode;
                     if (response.StatusCode == HttpStatusCode.OK& blnMigration)
                     {
                         if (PSSStatusCodeCheck<TResult>(response))
@@ -228,6 +229,7 @@ namespace GarvaRel.Shared.Network
                     var newRequest = Clone(request, response, newUri);
                     CreateHttpClient(EnsureEndsWithSlash(newRegionalPssUrl), headers);
                     response = await client.SendAsync(newRequest, token);
+                    StatusCode = response.StatusCode;
                     if (response.StatusCode == HttpStatusCode.OK& blnMigration )
                     {
                         if (PSSStatusCodeCheck<TResult>(response))
