@@ -50,7 +50,16 @@ namespace GarvaRel.Shared.Services.AuthService
                 parameters.Add("client_id", APIContext.Instance.ClientId);
                 parameters.Add("code_verifier", _codeVerifier);
 
-                var accessTokenResult = await CustomRequestAccessTokenAsync(parameters);
+                Dictionary<string, string> accessTokenResult;
+                try
+                {
+                    accessTokenResult = await CustomRequestAccessTokenAsync(parameters);
+                }
+                catch (Exception ex)
+                {
+                    base.OnError(ex.Message);
+                    return;
+                }
 
                 if (accessTokenResult != null)
                 {
@@ -60,6 +69,10 @@ namespace GarvaRel.Shared.Services.AuthService
                 {
                     base.OnError("Expected Access Token in response, but did not receive one.");
                 }
+            }
+            else
+            {
+                base.OnRedirectPageLoaded(url, query, fragment);
             }
         }
 
