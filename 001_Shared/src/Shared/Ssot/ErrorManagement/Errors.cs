@@ -23,7 +23,8 @@ namespace GarvaRel.Shared.ErrorManagement
             {
                 throw new InvalidOperationException("StatusCode " + statusCode + " not found");
             }
-            var errorInfo = infos[statusCode];
+            string resxCode = statusCode.ToResxCode();
+            var errorInfo = new ErrorInfo(statusCode, resxCode + "_title", resxCode + "_message", new ErrorCodes()[statusCode]);
             errorInfo.DismissLabel = Res.strings.OK;
             errorInfo.DisplayMessage = errorInfo.Message;
             return errorInfo;
