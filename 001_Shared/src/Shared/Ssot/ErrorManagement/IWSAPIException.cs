@@ -64,7 +64,7 @@ namespace GarvaRel.Shared.ErrorManagement
             IWSAPIErrorModel apiError;
             if (string.IsNullOrEmpty(jsonString))
             {
-                apiError = new IWSAPIErrorModel();
+                apiError = new IWSAPIErrorModel { APIErrorsList = new List<IWSAPIError>() };
             } else
             {
                 apiError = JsonConvert.DeserializeObject<IWSAPIErrorModel>(jsonString);
