@@ -156,7 +156,14 @@ namespace GarvaRel.Shared.UserTasks
 
                 trackingEvent.LastReportedLocationTime = DateTime.UtcNow;
                 trackingEvent.LastRecoredLocation = lastLocation;
-                await updateEvent();
+                try
+                {
+                    await updateEvent();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warn("User Location Tracking event update failure: " + ex);
+                }
             }
         }
 
