@@ -249,6 +249,11 @@ namespace GarvaRel.Shared.ViewModel.AO
                 {
                     OnErrorHandler?.Invoke(restResult.ErrorStatusCode);
                 }
+
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    ResetCancellationToken();
+                }
             }
         }
         #endregion
