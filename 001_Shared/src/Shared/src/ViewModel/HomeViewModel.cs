@@ -87,22 +87,32 @@ namespace GarvaRel.Shared.ViewModel
         public async void CheckAndAutoEnrollUserForCollaboration()
         {
             await semaphoreAutoEnroll.WaitAsync();
-            if (!isAutoEnrollmentStarted)
+            try
             {
-                isAutoEnrollmentStarted = true;
-                var collaborationViewModel = new Collaboration.CollaborationViewModel(null, null);
-                if (await collaborationViewModel.ShouldStartAutoEnrollmentAsync(OrganizationConnection.Instance.IsCollaborationEnabled))
+                if (!isAutoEnrollmentStarted)
                 {
-                    AutoEnrollUserForCollaboration?.Invoke();
+                    isAutoEnrollmentStarted = true;
+                    var collaborationViewModel = new Collaboration.CollaborationViewModel(null, null);
+                    if (await collaborationViewModel.ShouldStartAutoEnrollmentAsync(OrganizationConnection.Instance.IsCollaborationEnabled))
+                    {
+                        AutoEnrollUserForCollaboration?.Invoke();
+                    }
+                    else {
+                        OrganizationConnection.Instance.IsCollaborationAutoEnrolmentStarted = false;
+                    }
                 }
                 else {
                     OrganizationConnection.Instance.IsCollaborationAutoEnrolmentStarted = false;
                 }
             }
-            else {
-                OrganizationConnection.Instance.IsCollaborationAutoEnrolmentStarted = false;
+            catch (Exception ex)
+            {
+                Logger.Info("CheckAndAutoEnrollUserForCollaboration failed: " + ex);
             }
-            semaphoreAutoEnroll.Release();
+            finally
+            {
+                semaphoreAutoEnroll.Release();
+            }
         }
         void CheckIfWaitingForEventFromPush()
         {
