@@ -75,6 +75,7 @@ namespace ManagedTasks.Processes
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
             process.Start();
+            process.BeginOutputReadLine();
         }
 
         private void OnProcessCompleted(Action onComplete)
