@@ -16,7 +16,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J12 a responder replies to an accountability event with a status; J13 its accountability officer sees the status
+    // A responder replies to an accountability event with a status; its accountability officer sees the status
     // summary and the users per status, opens a user and updates the user's status. Event 7001 of NORTH in data.json.
     public class AccountabilityTests : IDisposable
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J11 an alert's attachments: downloaded with the alert, opened, and saved to the device.
+    // An alert's attachments: downloaded with the alert, opened, and saved to the device.
     public class AlertAttachmentTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J22 the alert's area on a map.
+    // The alert's area on a map.
     public class AlertMapTests
     {
         [Fact]

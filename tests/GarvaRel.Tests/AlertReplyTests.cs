@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J10 read and respond to or acknowledge an alert, from its details screen.
+    // Read and respond to or acknowledge an alert, from its details screen.
     public class AlertReplyTests
     {
         [Fact]

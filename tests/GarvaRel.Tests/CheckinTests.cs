@@ -14,7 +14,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J15 check in and check out.
+    // Check in and check out.
     public class CheckinTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using static GarvaRel.Tests.RegistrationTests;
 
 namespace GarvaRel.Tests
 {
-    // J01's connected path: a later start of the app with an organization it was connected to.
+    // The launcher's connected path: a later start of the app with an organization it was connected to.
     public class ConnectedLaunchTests
     {
         [Fact]

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J14 send an emergency (with a description and a photo), J31 the emergency number.
+    // Send an emergency (with a description and a photo); the emergency number.
     public class EmergencyTests
     {
         [Fact]

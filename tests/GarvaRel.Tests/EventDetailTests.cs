@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J09 the event details pager and the rows of each kind of event.
+    // The event details pager and the rows of each kind of event.
     public class EventDetailTests
     {
         [Fact]

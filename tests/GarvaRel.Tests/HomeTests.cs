@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J08 home event list, J33 opening from a push notification or an app shortcut.
+    // Home event list; opening from a push notification or an app shortcut.
     public class HomeTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J18 location preferences and location tracking scheduled by an administrator.
+    // Location preferences and location tracking scheduled by an administrator.
     public class LocationTrackingTests
     {
         [Fact]

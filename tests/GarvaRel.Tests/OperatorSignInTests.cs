@@ -15,8 +15,8 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J21 operator sign-in to the IWS API (user name, smart card, fallback, logout), J21b biometric login,
-    // J34 the "authentication method changed" prompt, J32 the rooted-device warning.
+    // Operator sign-in to the IWS API (user name, smart card, fallback, logout), biometric login,
+    // the "authentication method changed" prompt, the rooted-device warning.
     public class OperatorSignInTests : IDisposable
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);

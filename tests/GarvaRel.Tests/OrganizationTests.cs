@@ -12,7 +12,7 @@ using static GarvaRel.Tests.RegistrationTests;
 
 namespace GarvaRel.Tests
 {
-    // J06 selecting and switching organizations, J07 organization information: connect, disconnect, delete, refresh.
+    // Selecting and switching organizations; organization information: connect, disconnect, delete, refresh.
     public class OrganizationTests
     {
         [Fact]

@@ -18,7 +18,7 @@ using Organization = GarvaRel.Shared.Model.Organization;
 
 namespace GarvaRel.Tests
 {
-    // J19 and J20: an operator publishes an alert from a template to a distribution list, a user of the list receives it
+    // An operator publishes an alert from a template to a distribution list, a user of the list receives it
     // on Home and responds, and the operator's summary of the published alert shows the response; on a new IWS server
     // (REST API, GARVA) and on an older one (SDK listener, LEGACY).
     public class PublishingTests

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J02 first-time registration, J03 e-mail verification, J04 organization code, J05 adding an organization or e-mail.
+    // First-time registration, e-mail verification, organization code, adding an organization or e-mail.
     public class RegistrationTests
     {
         [Fact]

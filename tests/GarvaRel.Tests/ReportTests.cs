@@ -16,7 +16,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J16 send a report with media, retry and cancel it.
+    // Send a report with media, retry and cancel it.
     public class ReportTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GarvaRel.Tests
 {
-    // J17 track me.
+    // Track me.
     public class TrackMeTests
     {
         [Fact]
