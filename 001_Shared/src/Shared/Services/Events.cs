@@ -387,11 +387,11 @@ namespace GarvaRel.Shared.Services
                 foreach (var alert in alerts)
                 {
                     int alertEndedTimeInMins = alert.End.GetCurrentDiffInMinutes();
-                    double purgeHours = await UpdateDB.GetDefaultAlertPurgeTime();
+                    double purgeMinutes = await UpdateDB.GetDefaultAlertPurgeTime();
                     //check if alert already passed the purgeTime inserted already in db hence don't save.
-                    if (alertEndedTimeInMins >= purgeHours)
+                    if (alertEndedTimeInMins >= purgeMinutes)
                     {
-                        Logger.Verbose($"Alert Not Inserted in DB, PurgeHourThreshold=[{purgeHours}] RemoteId=[{alert.RemoteId}] MessageId=[{alert.MessageId}]");
+                        Logger.Verbose($"Alert Not Inserted in DB, PurgeMinuteThreshold=[{purgeMinutes}] RemoteId=[{alert.RemoteId}] MessageId=[{alert.MessageId}]");
                         continue;
                     }
 
