@@ -67,8 +67,6 @@ namespace GarvaRel.Shared.Network
 
 		public void CreateRestClient(string pssUrl = "", NameValueCollection headers = null)
 		{
-			garvarelServerUrl = "";
-
 			if (!string.IsNullOrEmpty(pssUrl))
 			{
 				garvarelServerUrl = pssUrl.Trim();
