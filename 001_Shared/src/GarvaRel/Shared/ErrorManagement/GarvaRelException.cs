@@ -10,7 +10,7 @@ namespace GarvaRel.Shared.ErrorManagement
             get { return error;  }
         }
 
-        public ErrorInfo ErrorInfo
+        public virtual ErrorInfo ErrorInfo
         {
             get { return Errors.ByStatusCode(error); }
         }

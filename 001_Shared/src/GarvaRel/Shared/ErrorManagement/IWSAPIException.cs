@@ -10,11 +10,11 @@ namespace GarvaRel.Shared.ErrorManagement
     {
         public List<IWSAPIError> FinalAPIErrorsList = new List<IWSAPIError>();
 
-        public ErrorInfo ErrorInfo
+        public override ErrorInfo ErrorInfo
         {
             get
             {
-                var errorInfo = Errors.ByStatusCode(error);
+                var errorInfo = new ErrorInfo(error, error.ToResxCode() + "_title", error.ToResxCode() + "_message", new ErrorCodes()[error]);
                 if (error == Error.IWSAPIGenericPublishFailed || FinalAPIErrorsList.Count == 0)
                 {
                     errorInfo.DisplayMessage = errorInfo.Message;
